@@ -35,6 +35,8 @@ namespace USBMagV2
             CalTimer.Interval = 100;
             CLTimer.Tick += CLTimer_Tick;
             CLTimer.Interval = 10;
+            // Under Mono nothing raises the ports' DataReceived handlers without this.
+            MonoSerialEvents.Start(SerialPort1, SerialPort2);
 
             // Only the English branch sets the calibration chart titles. Other languages keep
             // whatever titles CalChart already has.

@@ -37,8 +37,8 @@ namespace USBMagV2
             // so the reply can be thrown away with ReadExisting instead of being parsed as field
             // data. Both are restored afterward, even when the port is closed.
             ParseDataTimer.Stop();
-            int temp = SerialPort1.ReceivedBytesThreshold;
-            SerialPort1.ReceivedBytesThreshold = 1000;
+            bool temp = bBufferCOM;
+            bBufferCOM = false;
             if (SerialPort1.IsOpen)
             {
                 SerialPort1.WriteLine("PE");
@@ -53,7 +53,7 @@ namespace USBMagV2
                 btnDataCntrlsADCFast.BackColor = Color.Yellow;
                 btnDataCntrlsADCNormal.BackColor = Color.Yellow;
             }
-            SerialPort1.ReceivedBytesThreshold = temp;
+            bBufferCOM = temp;
             ParseDataTimer.Start();
             btnBitsSet1.BackColor = Color.DarkTurquoise;
         }
@@ -62,8 +62,8 @@ namespace USBMagV2
         {
             btnBitsSet2.BackColor = Color.Yellow;
             ParseDataTimer.Stop();
-            int temp = SerialPort2.ReceivedBytesThreshold;
-            SerialPort2.ReceivedBytesThreshold = 1000;
+            bool temp = bBufferCOM;
+            bBufferCOM = false;
             if (SerialPort2.IsOpen)
             {
                 SerialPort2.WriteLine("PE");
@@ -75,7 +75,7 @@ namespace USBMagV2
                 btnDataCntrlsADCFast.BackColor = Color.Yellow;
                 btnDataCntrlsADCNormal.BackColor = Color.Yellow;
             }
-            SerialPort2.ReceivedBytesThreshold = temp;
+            bBufferCOM = temp;
             ParseDataTimer.Start();
             btnBitsSet2.BackColor = Color.DarkTurquoise;
         }
@@ -118,8 +118,8 @@ namespace USBMagV2
             // A 1 s write timeout makes a stalled port throw into the catch instead of blocking
             // the UI. -1 restores the infinite timeout afterward.
             SerialPort1.WriteTimeout = 1000;
-            int temp = SerialPort1.ReceivedBytesThreshold;
-            SerialPort1.ReceivedBytesThreshold = 1000;
+            bool temp = bBufferCOM;
+            bBufferCOM = false;
             if(SerialPort1.IsOpen)
             {
                 try
@@ -134,7 +134,7 @@ namespace USBMagV2
                     btnSamples1.BackColor = Color.Red;
                 }
             }
-            SerialPort1.ReceivedBytesThreshold = temp;
+            bBufferCOM = temp;
             SerialPort1.WriteTimeout = -1;
             btnSamples1.BackColor = Color.DarkTurquoise;
         }
@@ -143,8 +143,8 @@ namespace USBMagV2
         {
             btnSamples2.BackColor = Color.Yellow;
             SerialPort2.WriteTimeout = 1000;
-            int temp = SerialPort2.ReceivedBytesThreshold;
-            SerialPort2.ReceivedBytesThreshold = 1000;
+            bool temp = bBufferCOM;
+            bBufferCOM = false;
             if (SerialPort2.IsOpen)
             {
                 try
@@ -160,7 +160,7 @@ namespace USBMagV2
                     btnSamples2.BackColor = Color.Red;
                 }
             }
-            SerialPort2.ReceivedBytesThreshold = temp;
+            bBufferCOM = temp;
             SerialPort2.WriteTimeout = -1;
             btnSamples2.BackColor = Color.DarkTurquoise;
         }
@@ -1036,16 +1036,15 @@ namespace USBMagV2
             int iter = 0;
             string strlook = "";
             string strout = "";
-            int temp2;
+            bool temp2;
 
             strCoef = "error";
 
             ParseDataTimer.Stop();
-            temp2 = SP.ReceivedBytesThreshold;
-            // DataReceived is raised only once this many bytes are waiting, so raising the
-            // threshold keeps the receive handler from taking the reply before ReadLine sees it.
-            // The old value is restored before returning.
-            SP.ReceivedBytesThreshold = 1000;
+            temp2 = bBufferCOM;
+            // While bBufferCOM is false the receive handler reads nothing, so it cannot take the
+            // reply before ReadLine sees it. The old value is restored before returning.
+            bBufferCOM = false;
             strout = "rf " + addr.ToString();
             strlook = "RF[" + addr.ToString()+"]: ";
             for (iter = 0; iter < 200; iter++)
@@ -1069,7 +1068,7 @@ namespace USBMagV2
                     temp = "\r";
                 }
             }
-            SP.ReceivedBytesThreshold = temp2;
+            bBufferCOM = temp2;
             return strCoef;
         }
    
