@@ -490,7 +490,7 @@ namespace USBMagV2
 			Waitms(200);
 
 			txtDataCntrlsReadBuffer.Clear();
-			txtDataCntrlsReadBuffer.Text = GetResourceString("Offset_applied") + "\r\n";
+			txtDataCntrlsReadBuffer.Text = GetResourceString("Offset_Applied") + "\r\n";
 		}
 
 		/// <summary>
