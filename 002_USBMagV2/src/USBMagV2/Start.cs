@@ -1,0 +1,20 @@
+// Start of the program. (Program.cs is a piece of Form1, not the start.)
+using System;
+using System.Windows.Forms;
+
+namespace USBMagV2
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new Form1());
+        }
+    }
+}
