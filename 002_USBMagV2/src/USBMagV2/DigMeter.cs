@@ -45,38 +45,19 @@ namespace USBMagV2
 
         private const string FontName = "Arial";
 
-        // A PictureBox keeps showing a replaced bitmap until it gets the next one, so a bitmap
-        // replaced by initMeter is disposed only once its successor has been drawn and handed out.
-        private Bitmap retiredBmp = null;
-        private bool bDrawn = false;
-
         public DigMeter()
         {
             bmp = new Bitmap(bmpWidth, bmpHeight);
         }
 
         /// <summary>
-        /// Applies a new bitmap size. The bitmap is kept if its size does not change.
+        /// Makes a new bitmap of bmpWidth x bmpHeight.
         /// </summary>
         public void initMeter()
         {
-            int w = Math.Max(1, bmpWidth);
-            int h = Math.Max(1, bmpHeight);
-            if (bmp.Width == w && bmp.Height == h)
-            {
-                return;
-            }
-            if (!bDrawn)
-            {
-                bmp.Dispose();      // never handed out
-            }
-            else
-            {
-                if (retiredBmp != null) { retiredBmp.Dispose(); }
-                retiredBmp = bmp;
-            }
-            bmp = new Bitmap(w, h);
-            bDrawn = false;
+            // The bitmap handed to the PictureBox before stays its image until the next draw, so
+            // it is left to the garbage collector rather than disposed here.
+            bmp = new Bitmap(Math.Max(1, bmpWidth), Math.Max(1, bmpHeight));
         }
 
         /// <summary>
@@ -84,12 +65,6 @@ namespace USBMagV2
         /// </summary>
         public void Draw()
         {
-            if (bDrawn && retiredBmp != null)
-            {
-                retiredBmp.Dispose();
-                retiredBmp = null;
-            }
-            bDrawn = true;
             int W = bmp.Width, H = bmp.Height;
             float pad = Math.Max(2f, H / 40f);
             float valueSize = CntrFontSize > 0 ? CntrFontSize : 20f;
