@@ -1204,6 +1204,7 @@ namespace USBMagV2
             "X",
             "Y",
             "Z"});
+            this.cboCalSelComp.SelectedIndex = 0;
             this.cboCalSelComp.Location = new System.Drawing.Point(6, 140);
             this.cboCalSelComp.Name = "cboCalSelComp";
             this.cboCalSelComp.Size = new System.Drawing.Size(200, 21);
