@@ -19,9 +19,6 @@ using Xunit;
 // is visible on the page shown, so a flow of presses also checks where each button sits.
 public class GuiTests
 {
-    static readonly string[] Timers = { "GUITimer", "CalTimer", "CLTimer", "ParseDataTimer" };
-
-    // Form1's timers outlive Dispose, so they are stopped first.
     static void With(Action<Form1> body, string defaults = null)
     {
         var cwd = Environment.CurrentDirectory;
@@ -40,7 +37,7 @@ public class GuiTests
         {
             Environment.CurrentDirectory = cwd;
             Directory.Delete(dir, true);
-            if (form != null) { foreach (var t in Timers) form.Get<Timer>(t).Stop(); form.Dispose(); }
+            form?.Dispose();
         }
     }
 
@@ -52,8 +49,6 @@ public class GuiTests
 
     static string Res(string lng, string key) =>
         new ResourceManager("USBMagV3.Resource." + lng, typeof(Form1).Assembly).GetString(key);
-
-    static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     static AnalogGauge Gauge(Form1 form) => form.Get<AnalogGauge>("DataCntrlsGauge");
 
@@ -84,7 +79,7 @@ public class GuiTests
             Assert.Equal("USB Magnetometer V" + typeof(Form1).Assembly.GetName().Version, form.Text);
             foreach (var (c, key) in new[] { ("lblComTab", "Config_COM"), ("btnOpen1", "Open_Port"), ("btContinueCOM", "Continue"), ("btCOMAbort", "Exit_Program") })
                 Assert.Equal(Res("en", key), form.TextOf(c));
-            foreach (var c in All(form).Where(c => (c is ButtonBase || c is Label) && c.Name != "cbChinese"))
+            foreach (var c in Harness.All(form).Where(c => (c is ButtonBase || c is Label) && c.Name != "cbChinese"))
                 Assert.True(c.Text.Length > 0 && !c.Text.Any(ch => ch >= 0x3000), c.Name + ": '" + c.Text + "'");
         });
     }
@@ -137,7 +132,7 @@ public class GuiTests
         With(form =>
         {
             var cb = form.Get<CheckBox>("cbChinese");
-            var texts = All(form).ToDictionary(c => c, c => c.Text);
+            var texts = Harness.All(form).ToDictionary(c => c, c => c.Text);
             var logo = form.Get<PictureBox>("pbCOMLogo").Image;
             using (Harness.Answer("OK")) { cb.Checked = true; Harness.Pump(50); }
             foreach (var (c, key) in pairs) Assert.Equal(Res("zh", key), form.TextOf(c));

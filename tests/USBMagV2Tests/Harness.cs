@@ -29,6 +29,11 @@ static class Harness
     public static Form1 NewForm()
     {
         var form = new Form1();
+        // Form1's timers are not among its components, so they would go on ticking after Dispose.
+        form.Disposed += (s, e) =>
+        {
+            foreach (var timer in new[] { "GUITimer", "CalTimer", "CLTimer", "ParseDataTimer" }) form.Get<System.Windows.Forms.Timer>(timer).Stop();
+        };
         form.Show();
         Pump(300);
         return form;
@@ -82,7 +87,7 @@ static class Harness
         return timer;
     }
 
-    static IEnumerable<Control> All(Control parent) =>
+    public static IEnumerable<Control> All(Control parent) =>
         parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     public static Process Run(string file, string args)

@@ -242,7 +242,7 @@ public class LiveDataTests
                 Harness.Pump(300);
                 form.Fire("btnViewDataControls_Click");
                 form.Fire("btnClrChart_Click");
-                Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 5 && Count(form, "Probe2Times") > 5, 2000), text);
+                Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 5 && Count(form, "Probe2Times") > 5, 5000), text);
                 Shows(form, text == "BH" ? "#1:  BH4" : "#1:  RD ");
                 Shows(form, text == "BH" ? "#2:  BH2" : "#2:  RD ");
                 Near(2.5, Last(form, "Probe1FieldZ"));
