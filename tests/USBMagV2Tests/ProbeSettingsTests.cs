@@ -208,26 +208,15 @@ public class ProbeSettingsTests
     });
 
     // The offset is taken with single samples; the probe's own sample count is put back afterwards.
-    [Fact]
-    public void AutoOffset_KeepsTheProbesSampleCount() => Run("--axes 3 --field 0.2,0.05,-0.4", new[] { P1 }, form =>
+    [Theory]
+    [InlineData("btnSenAutoOffset_Click,btnAutoOffset_Click")]
+    [InlineData("btnDataCntrlsRelOff_Click")]
+    public void Offset_KeepsTheProbesSampleCount(string handlers) => Run("--axes 3 --field 0.2,0.05,-0.4", new[] { P1 }, form =>
     {
         form.Fire("btnDigADCSamples_Click");
         Type(form, "cboSamples1", "8");
         form.Fire("btnSamples1_Click");
-        form.Fire("btnSenAutoOffset_Click");
-        form.Fire("btnAutoOffset_Click");
-        Settles(form, "Probe1FieldX", 0);
-        form.Fire("btnDigADCSamples_Click");
-        Assert.Equal("8", form.TextOf("cboSamples1"));
-    });
-
-    [Fact]
-    public void RelativeOffset_KeepsTheProbesSampleCount() => Run("--axes 3 --field 0.2,0.05,-0.4", new[] { P1 }, form =>
-    {
-        form.Fire("btnDigADCSamples_Click");
-        Type(form, "cboSamples1", "8");
-        form.Fire("btnSamples1_Click");
-        form.Fire("btnDataCntrlsRelOff_Click");
+        foreach (var handler in handlers.Split(',')) form.Fire(handler);
         Settles(form, "Probe1FieldX", 0);
         form.Fire("btnDigADCSamples_Click");
         Assert.Equal("8", form.TextOf("cboSamples1"));
