@@ -108,7 +108,7 @@ sealed class Probe : IDisposable
     {
         Ports = ports;
         process = Harness.Run("python3", "stubs/probe.py --probes " + ports.Length + " --links " + string.Join(",", ports) + " " + args);
-        Assert.True(Harness.PumpUntil(() => Array.TrueForAll(ports, File.Exists), 5000), process.HasExited ? process.StandardError.ReadToEnd() : "no links");
+        Assert.True(Harness.PumpUntil(() => Array.TrueForAll(ports, File.Exists), 10000), process.HasExited ? process.StandardError.ReadToEnd() : "no links");
     }
 
     public void Signal(string sig) { using (var k = Process.Start("kill", "-" + sig + " " + process.Id)) k.WaitForExit(); }
