@@ -58,14 +58,28 @@ static class Harness
     public static void Pump(int ms)
     {
         var end = DateTime.Now.AddMilliseconds(ms);
-        while (DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(5); }
+        while (DateTime.Now < end) { DoEvents(); Thread.Sleep(5); }
     }
 
     public static bool PumpUntil(Func<bool> done, int ms)
     {
         var end = DateTime.Now.AddMilliseconds(ms);
-        while (!done()) { if (DateTime.Now > end) return false; Application.DoEvents(); Thread.Sleep(5); }
+        while (!done()) { if (DateTime.Now > end) return false; DoEvents(); Thread.Sleep(5); }
         return true;
+    }
+
+    // Mono's DoEvents returns only once no message waits. On a slow machine the program's timers
+    // outlast their intervals, so one always waits: a timer of the pump's own ends the call.
+    sealed class SliceEnded : Exception { }
+
+    static void DoEvents()
+    {
+        using (var slice = new System.Windows.Forms.Timer { Interval = 100 })
+        {
+            slice.Tick += (s, e) => throw new SliceEnded();
+            slice.Start();
+            try { Application.DoEvents(); } catch (SliceEnded) { }
+        }
     }
 
     // Answers the program's modal dialogs (message boxes, file dialogs) while it waits on them: a
