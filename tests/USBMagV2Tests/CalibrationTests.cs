@@ -51,7 +51,7 @@ public class CalibrationTests : IDisposable
     {
         var x = form.Get<ArrayList>("Probe1FieldX");
         int n = x.Count;
-        Assert.True(Harness.PumpUntil(() => x.Count > n + 5, 10000), "no stream");
+        Assert.True(Harness.PumpUntil(() => x.Count > n + 5), "no stream");
         return Convert.ToDouble(x[x.Count - 1]);
     }
 
@@ -69,10 +69,10 @@ public class CalibrationTests : IDisposable
                 form.Get<Control>("txtCalField").Text = "20";   // twice the true field: the slope comes out halved
                 form.Fire("btnCalStart_Click");
                 var points = form.Get<Chart>("CalChart").Series[0].Points;
-                Assert.True(Harness.PumpUntil(() => points.Count > 10, 10000));
+                Assert.True(Harness.PumpUntil(() => points.Count > 10));
                 probe.Signal("USR1");                          // the probe turned around
                 int n = points.Count;
-                Assert.True(Harness.PumpUntil(() => points.Count > n + 50, 10000));   // the low-pass filter settles
+                Assert.True(Harness.PumpUntil(() => points.Count > n + 50));   // the low-pass filter settles
                 form.Fire("btnCalStop_Click");
                 Assert.EndsWith("calibration data acquired.\r\nWrite probe or begin new calibration.", form.TextOf("txtCalReadBuffer"));
 
@@ -206,7 +206,7 @@ public class CalibrationTests : IDisposable
                 form.Fire("btOptimizePorts_Click");
                 Assert.Contains(Port + "  LT: 2  RB: 0  TB: 0", form.TextOf("txtCCReadBuffer"));
                 Assert.True(form.Get<SerialPort>("SerialPort1").IsOpen);
-                Assert.True(Harness.PumpUntil(() => File.ReadAllText(values).Contains("type=\"int\">2<"), 10000), "not saved");
+                Assert.True(Harness.PumpUntil(() => File.ReadAllText(values).Contains("type=\"int\">2<")), "not saved");
                 form.Fire("btContinueCOM_Click");
                 Assert.Equal(10, LastX(form), 0.1);             // the reopened port still streams
             }

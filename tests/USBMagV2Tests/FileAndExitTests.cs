@@ -29,7 +29,7 @@ public class FileAndExitTests : IDisposable
             form.Fire("btnOpen" + (i + 1) + "_Click");
         }
         using (Harness.Answer("OK")) form.Fire("btContinueCOM_Click");
-        Assert.True(Harness.PumpUntil(() => form.Get<ArrayList>("Probe2Times").Count > 20, 10000));
+        Assert.True(Harness.PumpUntil(() => form.Get<ArrayList>("Probe2Times").Count > 20));
         return form;
     }
 
@@ -133,7 +133,7 @@ public class FileAndExitTests : IDisposable
 
             form.Get<Control>("txtCLMessage").Text = "RF 20";
             form.Fire("btnCLSend_Click");
-            Assert.True(Harness.PumpUntil(() => receive.Text.Contains("RF[20]:  50\r\n"), 10000), receive.Text);
+            Assert.True(Harness.PumpUntil(() => receive.Text.Contains("RF[20]:  50\r\n")), receive.Text);
             Assert.Equal("", form.TextOf("txtCLMessage"));
 
             string script = Path.Combine(dir, "script.txt"), export = Path.Combine(dir, "received.txt");
@@ -142,7 +142,7 @@ public class FileAndExitTests : IDisposable
             Assert.Equal("GS\r\nRF 21", form.TextOf("txtCLMessage"));
             form.Fire("btnCLClrRcv_Click");
             form.Fire("btnCLSend_Click");
-            Assert.True(Harness.PumpUntil(() => receive.Text.Contains("RF[21]:  0\r\n"), 10000), receive.Text);
+            Assert.True(Harness.PumpUntil(() => receive.Text.Contains("RF[21]:  0\r\n")), receive.Text);
             Assert.StartsWith("PROBE-0001", receive.Text);
 
             using (Harness.Answer("Save", export)) form.Fire("btnCLExport_Click");
@@ -161,7 +161,7 @@ public class FileAndExitTests : IDisposable
             + P1 + "," + P2 + " -v 2>" + log + "'") { UseShellExecute = false, WorkingDirectory = Harness.Root });
         try
         {
-            Assert.True(Harness.PumpUntil(() => File.Exists(P1) && File.Exists(P2), 10000));
+            Assert.True(Harness.PumpUntil(() => File.Exists(P1) && File.Exists(P2)));
             var child = Harness.Run("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "USBMagV2Tests.exe") + " cboPort1=" + P1 + " btnOpen1_Click cboPort2="
                 + P2 + " btnOpen2_Click btContinueCOM_Click btnDataCtrlsDynRange_Click cbDataCntrlsAGRange=100 btFileExit_Click");
             Assert.True(child.WaitForExit(60000));
@@ -187,7 +187,7 @@ public class FileAndExitTests : IDisposable
             var tray = form.Get<NotifyIcon>("notifyIcon1");
             Assert.False(tray.Visible);
             WindowManagerHides(form, true);
-            Assert.True(Harness.PumpUntil(() => tray.Visible, 10000));
+            Assert.True(Harness.PumpUntil(() => tray.Visible));
             Assert.Equal(FormWindowState.Minimized, form.WindowState);
 
             // Mono hands the restore to the window manager, and the test does that part.
@@ -198,7 +198,7 @@ public class FileAndExitTests : IDisposable
             Assert.True(form.Visible && form.WindowState == FormWindowState.Normal);
             // Mono raises no Resize for this restore (Windows does), so the icon goes at the next resize.
             form.Width -= 10;
-            Assert.True(Harness.PumpUntil(() => !tray.Visible, 10000));
+            Assert.True(Harness.PumpUntil(() => !tray.Visible));
         }
     }
 

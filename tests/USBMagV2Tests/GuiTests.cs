@@ -262,7 +262,7 @@ public class GuiTests
         Action<Form1, string, Bitmap, Func<Size, Size>> drawn = (form, box, bmp, size) =>
         {
             var pb = form.Get<PictureBox>(box);
-            Assert.True(Harness.PumpUntil(() => pb.Image == bmp, 10000), box);
+            Assert.True(Harness.PumpUntil(() => pb.Image == bmp), box);
             Assert.Equal(size(pb.Size), bmp.Size);
             Assert.Contains(Enumerable.Range(0, bmp.Width).Select(i => bmp.GetPixel(i, bmp.Height / 2)), p => p.A == 255);
         };

@@ -61,9 +61,10 @@ static class Harness
         while (DateTime.Now < end) { DoEvents(); Thread.Sleep(5); }
     }
 
-    public static bool PumpUntil(Func<bool> done, int ms)
+    // Waits for `done` for up to 10 s (a slow machine), returning as soon as it holds.
+    public static bool PumpUntil(Func<bool> done)
     {
-        var end = DateTime.Now.AddMilliseconds(ms);
+        var end = DateTime.Now.AddMilliseconds(10000);
         while (!done()) { if (DateTime.Now > end) return false; DoEvents(); Thread.Sleep(5); }
         return true;
     }
@@ -122,7 +123,7 @@ sealed class Probe : IDisposable
     {
         Ports = ports;
         process = Harness.Run("python3", "stubs/probe.py --probes " + ports.Length + " --links " + string.Join(",", ports) + " " + args);
-        Assert.True(Harness.PumpUntil(() => Array.TrueForAll(ports, File.Exists), 10000), process.HasExited ? process.StandardError.ReadToEnd() : "no links");
+        Assert.True(Harness.PumpUntil(() => Array.TrueForAll(ports, File.Exists)), process.HasExited ? process.StandardError.ReadToEnd() : "no links");
     }
 
     public void Signal(string sig) { using (var k = Process.Start("kill", "-" + sig + " " + process.Id)) k.WaitForExit(); }

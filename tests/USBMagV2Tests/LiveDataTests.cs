@@ -35,7 +35,7 @@ public class LiveDataTests
     static Form1 Continue(Form1 form)
     {
         using (Harness.Answer("OK")) form.Fire("btContinueCOM_Click");
-        Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 5, 10000), "stream");
+        Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 5), "stream");
         return form;
     }
 
@@ -56,7 +56,7 @@ public class LiveDataTests
 
     // The read buffer shows the text at some moment (it is wiped whenever it fills).
     static void Shows(Form1 form, string text) =>
-        Assert.True(Harness.PumpUntil(() => form.TextOf("txtDataCntrlsReadBuffer").Contains(text), 10000), text);
+        Assert.True(Harness.PumpUntil(() => form.TextOf("txtDataCntrlsReadBuffer").Contains(text)), text);
 
     static void Select(Form1 form, string combo, int index) => form.Get<ComboBox>(combo).SelectedIndex = index;
 
@@ -101,7 +101,7 @@ public class LiveDataTests
             form.Get<SerialPort>("SerialPort1").WriteLine("WF 22 1");
             Harness.Pump(200);
             Continue(form);
-            Assert.True(Harness.PumpUntil(() => Count(form, "Probe2Times") > 5, 10000), "stream 2");
+            Assert.True(Harness.PumpUntil(() => Count(form, "Probe2Times") > 5), "stream 2");
 
             var p1 = form.Get<ProbeConfig>("Probe1");
             var p2 = form.Get<ProbeConfig>("Probe2");
@@ -159,11 +159,11 @@ public class LiveDataTests
                             Assert.True(Harness.PumpUntil(() =>
                                 Math.Abs(Meter(form, page.Item5, "txtTopCntr") - f[p][0]) < 0.05 &&
                                 Math.Abs(Meter(form, page.Item5, "txtCnter") - f[p][1]) < 0.05 &&
-                                Math.Abs(Meter(form, page.Item5, "txtBotCntr") - f[p][2]) < 0.05, 10000), at);
+                                Math.Abs(Meter(form, page.Item5, "txtBotCntr") - f[p][2]) < 0.05), at);
                         else
                             Assert.True(Harness.PumpUntil(() =>
                                 Math.Abs(Meter(form, page.Item5, "txtCnter") - expect(p, c)) < 0.05 &&
-                                (page.Item4 == null || Math.Abs(form.Get<AnalogGauge>(page.Item4).Value - expect(p, c)) < 0.05), 10000), at);
+                                (page.Item4 == null || Math.Abs(form.Get<AnalogGauge>(page.Item4).Value - expect(p, c)) < 0.05)), at);
                     }
             }
 
@@ -171,7 +171,7 @@ public class LiveDataTests
             Assert.Equal(11, form.Get<TabControl>("tabTopLevel").SelectedIndex);
             var only = form.Get<Chart>("chChartOnly");
             double x = only.Series[3].Points.Last().XValue;
-            Assert.True(Harness.PumpUntil(() => only.Series[0].Points.Last().XValue > x && only.Series[3].Points.Last().XValue > x, 10000), "chart only");
+            Assert.True(Harness.PumpUntil(() => only.Series[0].Points.Last().XValue > x && only.Series[3].Points.Last().XValue > x), "chart only");
         }
     }
 
@@ -197,7 +197,7 @@ public class LiveDataTests
             Assert.True(dt > 0);
 
             form.Fire("btnDM1Stats_Click");
-            Assert.True(Harness.PumpUntil(() => form.TextOf("txtDM1Avg") == "N/A", 10000));
+            Assert.True(Harness.PumpUntil(() => form.TextOf("txtDM1Avg") == "N/A"));
         }
     }
 
@@ -215,7 +215,7 @@ public class LiveDataTests
             Assert.Equal(n, Count(form, "Probe1Times"));
             form.Fire("btnDataCntrlsPause_Click");
             Assert.Equal("Pause", form.TextOf("btnDataCntrlsPause"));
-            Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > n + 5, 10000));
+            Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > n + 5));
 
             // Manual trigger: the first press clears the chart and switches the probes; then one reading a press.
             form.Fire("btnDataCntrlsManTrig_Click");
@@ -224,7 +224,7 @@ public class LiveDataTests
             {
                 int n1 = Count(form, "Probe1Times"), n2 = Count(form, "Probe2Times");
                 form.Fire("btnDataCntrlsManTrig_Click");
-                Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > n1 && Count(form, "Probe2Times") > n2, 10000), "press " + press);
+                Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > n1 && Count(form, "Probe2Times") > n2), "press " + press);
                 Harness.Pump(200);
                 Assert.Equal(new[] { n1 + 1, n2 + 1 }, new[] { Count(form, "Probe1Times"), Count(form, "Probe2Times") });
                 float tman = form.Get<float>("tman");
@@ -234,7 +234,7 @@ public class LiveDataTests
             }
 
             form.Fire("btnDataCntrlsConTrig_Click");
-            Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 10, 10000));
+            Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 10));
             Assert.True(Last(form, "Probe1Times") > 1);   // the probe's own time again
 
             // Binary encoding on: BH4 frames from the 3-axis probe, BH2 from the 1-axis one, parsed the same.
@@ -244,7 +244,7 @@ public class LiveDataTests
                 Harness.Pump(300);
                 form.Fire("btnViewDataControls_Click");
                 form.Fire("btnClrChart_Click");
-                Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 5 && Count(form, "Probe2Times") > 5, 10000), text);
+                Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 5 && Count(form, "Probe2Times") > 5), text);
                 Shows(form, text == "BH" ? "#1:  BH4" : "#1:  RD ");
                 Shows(form, text == "BH" ? "#2:  BH2" : "#2:  RD ");
                 Near(2.5, Last(form, "Probe1FieldZ"));
@@ -262,27 +262,27 @@ public class LiveDataTests
             var chart = form.Get<Chart>("DataCntrlsChart");
             var y = chart.ChartAreas[0].AxisY;
             var y2 = chart.ChartAreas[0].AxisY2;
-            Assert.True(Harness.PumpUntil(() => y.Minimum <= -2 && y.Maximum >= 20, 10000), y.Minimum + " " + y.Maximum);
+            Assert.True(Harness.PumpUntil(() => y.Minimum <= -2 && y.Maximum >= 20), y.Minimum + " " + y.Maximum);
             Assert.True(form.Get<TextBox>("txtDataCntrlsChrtHi").ReadOnly);
 
             // Once: the limits are taken from the data once, then stay when the field turns around.
             form.Fire("btnDataCntrolsAutoScaleOnce_Click");
             double lo = y.Minimum, hi = y.Maximum;
             probe.Signal("USR1");
-            Assert.True(Harness.PumpUntil(() => Last(form, "Probe1FieldX") < -19, 10000));
+            Assert.True(Harness.PumpUntil(() => Last(form, "Probe1FieldX") < -19));
             Harness.Pump(300);
             Assert.Equal(new[] { lo, hi }, new[] { y.Minimum, y.Maximum });
             Assert.True(lo > -20);
 
             // On: the limits follow the data again.
             form.Fire("btnDataCntrolsAutoScaleOn_Click");
-            Assert.True(Harness.PumpUntil(() => y.Minimum <= -20, 10000), y.Minimum.ToString());
+            Assert.True(Harness.PumpUntil(() => y.Minimum <= -20), y.Minimum.ToString());
 
             // Off: the typed limits (for both Y axes); limits with high not above low are ignored.
             form.Fire("btnDataCntrolsAutoScaleOff_Click");
             form.Get<Control>("txtDataCntrlsChrtHi").Text = "25";
             form.Get<Control>("txtDataCntrlsChrtLow").Text = "-30";
-            Assert.True(Harness.PumpUntil(() => y.Minimum == -30 && y.Maximum == 25 && y2.Minimum == -30 && y2.Maximum == 25, 10000));
+            Assert.True(Harness.PumpUntil(() => y.Minimum == -30 && y.Maximum == 25 && y2.Minimum == -30 && y2.Maximum == 25));
             Assert.False(form.Get<TextBox>("txtDataCntrlsChrtHi").ReadOnly);
             form.Get<Control>("txtDataCntrlsChrtHi").Text = "1";
             form.Get<Control>("txtDataCntrlsChrtLow").Text = "5";
@@ -294,7 +294,7 @@ public class LiveDataTests
             Assert.True(chart.Series[0].Points.Count > 20);
             form.Call("btnClrChart_Click", form, EventArgs.Empty);
             Assert.Equal(new[] { 0, 0 }, new[] { Count(form, "Probe1Times"), chart.Series[0].Points.Count });
-            Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 0, 10000));
+            Assert.True(Harness.PumpUntil(() => Count(form, "Probe1Times") > 0));
             Assert.True((float)form.Get<ArrayList>("Probe1Times")[0] > before);
         }
     }

@@ -29,7 +29,7 @@ public class ProbeSettingsTests
                     form.Fire("btnOpen2_Click");
                 }
                 form.Fire("btContinueCOM_Click");
-                Assert.True(Harness.PumpUntil(() => form.Get<ArrayList>("Probe1FieldX").Count > 10, 10000));
+                Assert.True(Harness.PumpUntil(() => form.Get<ArrayList>("Probe1FieldX").Count > 10));
                 body(form);
             }
             finally { form.Dispose(); }
@@ -45,7 +45,7 @@ public class ProbeSettingsTests
 
     static void Settles(Form1 form, string list, float expected, float tolerance = 0.02f)
     {
-        Harness.PumpUntil(() => Math.Abs(Last(form, list) - expected) < tolerance, 10000);
+        Harness.PumpUntil(() => Math.Abs(Last(form, list) - expected) < tolerance);
         Assert.InRange(Last(form, list), expected - tolerance, expected + tolerance);
     }
 
@@ -70,9 +70,9 @@ public class ProbeSettingsTests
         var meter = form.Get<DigMeter>("DataCntrlMeter");
         form.Fire("btnDigitizer_Click");
         form.Fire("btnDigDisableLPF_Click");
-        Assert.True(Harness.PumpUntil(() => meter.txtBotRight == "LPF Off", 10000));
+        Assert.True(Harness.PumpUntil(() => meter.txtBotRight == "LPF Off"));
         form.Fire("btnDigEnableLPF_Click");
-        Assert.True(Harness.PumpUntil(() => meter.txtBotRight == "LPF On", 10000));
+        Assert.True(Harness.PumpUntil(() => meter.txtBotRight == "LPF On"));
 
         // 50 Oe is whole at gain 1 (dynamic range) and clips near 25 Oe at gain 8 (low noise).
         foreach (var (button, field) in new[] { ("btnDigDynRange_Click", 50f), ("btnDigLowNoise_Click", 24.92f),
@@ -135,7 +135,7 @@ public class ProbeSettingsTests
         form.Fire("btnSenReadDelay_Click");
         Type(form, "txtProbe1Delay", "100");
         form.Fire("btnSetProbe1Delay_Click");
-        Harness.PumpUntil(() => Period(form, "Probe1Times") > 0.11, 10000);
+        Harness.PumpUntil(() => Period(form, "Probe1Times") > 0.11);
         Assert.InRange(Period(form, "Probe1Times"), 0.11, 0.13);  // 20 ms + 100 ms
         Assert.InRange(Period(form, "Probe2Times"), 0.015, 0.025);
     });
