@@ -313,18 +313,22 @@ public class LiveDataTests
 
     static float[] All(Form1 form, string list) => form.Get<ArrayList>(list).Cast<float>().ToArray();
 
+    // Probe 1's lists hold exactly one record: time t, field x, and ys / zs (empty for a 1-axis record).
+    static void Holds(Form1 form, float t, float x, float[] ys, float[] zs)
+    {
+        Assert.Equal(new[] { t }, All(form, "Probe1Times"));
+        Assert.Equal(new[] { x }, All(form, "Probe1FieldX"));
+        Assert.Equal(ys, All(form, "Probe1FieldY"));
+        Assert.Equal(zs, All(form, "Probe1FieldZ"));
+    }
+
     [Theory]
     [InlineData("RD 1.5,0.25\r\n", new float[0], new float[0])]
     [InlineData("RD 1.5,0.25,-0.5,2\r\n", new[] { -0.5f }, new[] { 2f })]
     public void TextRecordGivesTimeAndXAndYZOnlyFromFourFields(string buf, float[] ys, float[] zs)
     {
         using (var form = Parsed(buf))
-        {
-            Assert.Equal(new[] { 1.5f }, All(form, "Probe1Times"));
-            Assert.Equal(new[] { 0.25f }, All(form, "Probe1FieldX"));
-            Assert.Equal(ys, All(form, "Probe1FieldY"));
-            Assert.Equal(zs, All(form, "Probe1FieldZ"));
-        }
+            Holds(form, 1.5f, 0.25f, ys, zs);
     }
 
     [Fact]
@@ -347,12 +351,7 @@ public class LiveDataTests
     public void ManualTriggerRecordHoldsNoTimeAndIsStoredAtTman(string buf, float[] ys, float[] zs)
     {
         using (var form = Parsed(buf, true, 3))
-        {
-            Assert.Equal(new[] { 3f }, All(form, "Probe1Times"));
-            Assert.Equal(new[] { 0.5f }, All(form, "Probe1FieldX"));
-            Assert.Equal(ys, All(form, "Probe1FieldY"));
-            Assert.Equal(zs, All(form, "Probe1FieldZ"));
-        }
+            Holds(form, 3f, 0.5f, ys, zs);
     }
 
     static string Frame(string head, params float[] v) =>
@@ -365,12 +364,7 @@ public class LiveDataTests
     public void BinaryFrameIsDecodedOnceTheNextHeaderArrives(string head, float[] v, float[] ys, float[] zs)
     {
         using (var form = Parsed(Frame(head, v) + Frame(head, v.Select(x => x + 1).ToArray())))
-        {
-            Assert.Equal(new[] { 1.1f }, All(form, "Probe1Times"));
-            Assert.Equal(new[] { 0.3f }, All(form, "Probe1FieldX"));
-            Assert.Equal(ys, All(form, "Probe1FieldY"));
-            Assert.Equal(zs, All(form, "Probe1FieldZ"));
-        }
+            Holds(form, 1.1f, 0.3f, ys, zs);
     }
 
     [Fact]
