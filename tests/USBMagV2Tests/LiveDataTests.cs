@@ -150,18 +150,20 @@ public class LiveDataTests
             {
                 form.Fire(page.Item1);
                 for (int p = 0; p < 2; p++)
-                    for (int c = 0; c < page.Item6; c++)
+                    for (int c = page.Item6 - 1; c >= 0; c--)   // from the last component, so that each pick changes the selection
                     {
                         Select(form, page.Item2, p + 1);
                         Select(form, page.Item3, c);
                         string at = page.Item5 + " probe " + (p + 1) + " component " + c;
+                        var meter = form.Get<DigMeter>(page.Item5);   // its captions name the picked probe and component
+                        Func<bool> captioned = () => meter.txtTopLeft == form.TextOf(page.Item2) && meter.txtTopRight == form.TextOf(page.Item3);
                         if (c == 4)   // XYZ: three lines
-                            Assert.True(Harness.PumpUntil(() =>
+                            Assert.True(Harness.PumpUntil(() => captioned() &&
                                 Math.Abs(Meter(form, page.Item5, "txtTopCntr") - f[p][0]) < 0.05 &&
                                 Math.Abs(Meter(form, page.Item5, "txtCnter") - f[p][1]) < 0.05 &&
                                 Math.Abs(Meter(form, page.Item5, "txtBotCntr") - f[p][2]) < 0.05), at);
                         else
-                            Assert.True(Harness.PumpUntil(() =>
+                            Assert.True(Harness.PumpUntil(() => captioned() &&
                                 Math.Abs(Meter(form, page.Item5, "txtCnter") - expect(p, c)) < 0.05 &&
                                 (page.Item4 == null || Math.Abs(form.Get<AnalogGauge>(page.Item4).Value - expect(p, c)) < 0.05)), at);
                     }

@@ -1111,7 +1111,6 @@ namespace USBMagV2
             this.cboDataCntrlsSelComp.Name = "cboDataCntrlsSelComp";
             this.cboDataCntrlsSelComp.Size = new System.Drawing.Size(124, 21);
             this.cbDataCntrlsAGRange.Anchor = ((System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left));
-            this.cbDataCntrlsAGRange.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cbDataCntrlsAGRange.Items.AddRange(new object[] {
             "Default",
             "0.1",
@@ -2122,7 +2121,6 @@ namespace USBMagV2
             this.pbAnalogGauge1Logo.Size = new System.Drawing.Size(200, 60);
             this.pbAnalogGauge1Logo.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
             this.pbAnalogGauge1Logo.TabStop = false;
-            this.cbAG1Probe.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cbAG1Probe.Items.AddRange(new object[] {
             "Default",
             "Probe 1",
@@ -2130,7 +2128,6 @@ namespace USBMagV2
             this.cbAG1Probe.Location = new System.Drawing.Point(220, 24);
             this.cbAG1Probe.Name = "cbAG1Probe";
             this.cbAG1Probe.Size = new System.Drawing.Size(120, 21);
-            this.cbAG1Axis.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cbAG1Axis.Items.AddRange(new object[] {
             "X",
             "Y",
