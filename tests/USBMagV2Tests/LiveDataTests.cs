@@ -58,7 +58,12 @@ public class LiveDataTests
     static void Shows(Form1 form, string text) =>
         Assert.True(Harness.PumpUntil(() => form.TextOf("txtDataCntrlsReadBuffer").Contains(text)), text);
 
-    static void Select(Form1 form, string combo, int index) => form.Get<ComboBox>(combo).SelectedIndex = index;
+    static void Select(Form1 form, string combo, int index)
+    {
+        var box = form.Get<ComboBox>(combo);
+        box.Focus();   // as a user's click does
+        box.SelectedIndex = index;
+    }
 
     [Fact]
     public void OpenFindsTheProbeUnlocksPort2AndCloseClosesBoth()

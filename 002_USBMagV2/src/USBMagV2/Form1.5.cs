@@ -667,8 +667,8 @@ namespace USBMagV2
                         AnalogGauge1.RangeArcColor1 = Color.LightCoral;
                         AnalogGauge1.RangeArcColor2 = Color.LightGreen;
                     }
-                    AnG1DigMeter.txtTopLeft = cbAG1Probe.SelectedText;
-                    AnG1DigMeter.txtTopRight = cbAG1Axis.SelectedText;
+                    AnG1DigMeter.txtTopLeft = cbAG1Probe.Text;
+                    AnG1DigMeter.txtTopRight = cbAG1Axis.Text;
                     AnG1DigMeter.txtCnter = Number5Digits(maxval);
                     if (bLPF) { AnG1DigMeter.txtBotRight = "LPF On"; }
                     else { AnG1DigMeter.txtBotRight = "LPF Off"; }
