@@ -54,9 +54,17 @@ public class LiveDataTests
     static void Near(double expected, double actual, double tol = 0.05) =>
         Assert.True(Math.Abs(expected - actual) <= tol, "expected " + expected + ", got " + actual);
 
-    // The read buffer shows the text at some moment (it is wiped whenever it fills).
-    static void Shows(Form1 form, string text) =>
-        Assert.True(Harness.PumpUntil(() => form.TextOf("txtDataCntrlsReadBuffer").Contains(text)), text);
+    // The read buffer shows the text at some moment (it is wiped whenever it fills): every text the box
+    // takes while it waits counts, as a busy parse tick can write a line and wipe it again.
+    static void Shows(Form1 form, string text)
+    {
+        var box = form.Get<Control>("txtDataCntrlsReadBuffer");
+        bool seen = box.Text.Contains(text);
+        EventHandler look = (s, e) => seen |= box.Text.Contains(text);
+        box.TextChanged += look;
+        try { Assert.True(Harness.PumpUntil(() => seen), text); }
+        finally { box.TextChanged -= look; }
+    }
 
     static void Select(Form1 form, string combo, int index)
     {
