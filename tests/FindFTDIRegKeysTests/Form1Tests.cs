@@ -91,6 +91,23 @@ public class Form1Tests : IDisposable
         Assert.Equal(Ports.OrderBy(p => p), Field<ComboBox>("cboPort").Items.Cast<string>().OrderBy(p => p));
     }
 
+    // A device without ConfigData and one without its 0000 key are listed with the fallbacks; with no
+    // FTDIBUS key at all the start lists no port.
+    [Fact]
+    public void Start_MissingValuesOrKeys_ListedWithFallbacks()
+    {
+        Registry.LocalMachine.OpenSubKey(Ftdi + "\\dev0002a\\0000\\Device Parameters", true).DeleteValue("ConfigData");
+        Registry.LocalMachine.DeleteSubKeyTree(Ftdi + "\\dev0003a\\0000");
+        form = new Form1();
+        string text = Field<TextBox>("txtResults").Text;
+        Assert.Contains("/dev/ttyUSB0\tNot Optimized\r\n", text);
+        Assert.Contains("COM1\tNot Optimized\r\n", text);
+        form.Dispose();
+        Registry.LocalMachine.DeleteSubKeyTree(Ftdi);
+        form = new Form1();
+        Assert.Empty(Field<ComboBox>("cboPort").Items);
+    }
+
     [Fact]
     public void GetRegKeys_OneLinePerDevice()
     {

@@ -27,7 +27,7 @@ namespace FindFTDIRegKeys
         /// These are parallel arrays with one entry per FTDIBUS device subkey, all refilled
         /// together by GetPortData.
         /// </summary>
-        string[] PortNames;
+        string[] PortNames = new string[0];
         string[] PortVID;
         int[] PortLatency;
         /// <summary>
@@ -65,7 +65,7 @@ namespace FindFTDIRegKeys
             {
                 cboPort.Items.Add(PortNames[i]);
             }
-            cboPort.SelectedIndex = 0;
+            if (PortCount > 0) cboPort.SelectedIndex = 0;
 
             //-------------------Find Active Ports----------------
             string[] ActivePorts;
@@ -196,8 +196,10 @@ namespace FindFTDIRegKeys
         }
         /// <summary>
         /// Reads every device under the FTDIBUS enum key, using only the 0000 instance of each.
-        /// Missing PortName or LatencyTimer values fall back to COM1 and 16. Returns the device
-        /// count; on zero the arrays keep their old contents, but PortCount becomes 0.
+        /// Missing PortName or LatencyTimer values, or a missing 0000 key, fall back to COM1 and 16,
+        /// and a missing ConfigData leaves its row zero. A missing FTDIBUS key counts as no device.
+        /// Returns the device count; on zero the arrays keep their old contents, but PortCount
+        /// becomes 0.
         /// </summary>
         public int GetPortData()
         {
@@ -212,7 +214,8 @@ namespace FindFTDIRegKeys
 
             Count = -1;
             FTDIDev = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\Enum\\FTDIBUS");
-            PortVID = FTDIDev.GetSubKeyNames();
+            PortVID = FTDIDev?.GetSubKeyNames() ?? new string[0];
+            FTDIDev?.Close();
             Count = PortVID.Count();
 
             if (Count > 0)
@@ -225,10 +228,11 @@ namespace FindFTDIRegKeys
                     // Registry.GetValue takes the full path including the hive name, while the
                     // writes use OpenSubKey relative to LocalMachine.
                     devKey = "HKEY_LOCAL_MACHINE\\System\\CurrentControlSet\\Enum\\FTDIBUS\\" + PortVID[i] + "\\0000\\Device Parameters";
-                    PortNames[i] = (string)Registry.GetValue(devKey, "PortName", "COM1");
-                    PortLatency[i] = (int)Registry.GetValue(devKey, "LatencyTimer", 16);
+                    // GetValue gives null, not the default, when the key itself is missing.
+                    PortNames[i] = (string)Registry.GetValue(devKey, "PortName", null) ?? "COM1";
+                    PortLatency[i] = (int?)Registry.GetValue(devKey, "LatencyTimer", null) ?? 16;
 
-                    byte[] ConfigData = (byte[])Registry.GetValue(devKey, "ConfigData", 0);
+                    byte[] ConfigData = (byte[])Registry.GetValue(devKey, "ConfigData", null) ?? new byte[0];
                     for (j = 0; j < ConfigData.Count(); j++)
                     {
                         PortCD[i, j] = ConfigData[j];
@@ -304,7 +308,8 @@ namespace FindFTDIRegKeys
                     try
                     {
                         //Change Latency Timer
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
+                        RegistryKey DevParams = Registry.LocalMachine.OpenSubKey(subKey, true);
+                        DevParams.SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
                         //save config data back and re-write it.
                         byte[] ConfigData = new byte[64];
                         // Copy all 64 stored bytes so that only bytes 2 and 3 change when
@@ -315,7 +320,8 @@ namespace FindFTDIRegKeys
                         }
                         ConfigData[2] = RxBufSize;
                         ConfigData[3] = TxBufSize;
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.Close();
                         // Reload so the status text shows the values just written.
                         GetPortData();
                         StatusOfPorts();
@@ -392,7 +398,8 @@ namespace FindFTDIRegKeys
                     try
                     {
                         //Change Latency Timer
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
+                        RegistryKey DevParams = Registry.LocalMachine.OpenSubKey(subKey, true);
+                        DevParams.SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
 
                         //save config data back and re-write it.
                         byte[] ConfigData = new byte[64];
@@ -402,7 +409,8 @@ namespace FindFTDIRegKeys
                         }
                         ConfigData[2] = RxBufSize;
                         ConfigData[3] = TxBufSize;
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.Close();
                         GetPortData();
                         StatusOfPorts();
                     }
@@ -454,7 +462,8 @@ namespace FindFTDIRegKeys
                     try
                     {
                         //Change Latency Timer
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
+                        RegistryKey DevParams = Registry.LocalMachine.OpenSubKey(subKey, true);
+                        DevParams.SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
                         //save config data back and re-write it.
                         byte[] ConfigData = new byte[64];
                         for (j = 0; j < 64; j++)
@@ -463,7 +472,8 @@ namespace FindFTDIRegKeys
                         }
                         ConfigData[2] = RxBufSize;
                         ConfigData[3] = TxBufSize;
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.Close();
                     }
                     catch
                     {
@@ -509,7 +519,8 @@ namespace FindFTDIRegKeys
                     try
                     {
                         //Change Latency Timer
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
+                        RegistryKey DevParams = Registry.LocalMachine.OpenSubKey(subKey, true);
+                        DevParams.SetValue("LatencyTimer", LT, RegistryValueKind.DWord);
                         //save config data back and re-write it.
                         byte[] ConfigData = new byte[64];
                         for (j = 0; j < 64; j++)
@@ -518,7 +529,8 @@ namespace FindFTDIRegKeys
                         }
                         ConfigData[2] = RxBufSize;
                         ConfigData[3] = TxBufSize;
-                        Registry.LocalMachine.OpenSubKey(subKey, true).SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.SetValue("ConfigData", ConfigData, RegistryValueKind.Binary);
+                        DevParams.Close();
                     }
                     catch
                     {
