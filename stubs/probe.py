@@ -19,8 +19,9 @@ Turn the probes around (the field they measure changes sign), e.g. during a cali
 Options: --probes N (1 or 2), --axes A[,A] (1 or 3 per probe), --links PATH[,PATH],
 --field X[,Y,Z] (Oe, once or once per probe), --noise OE, -v (log commands and replies to stderr).
 
-Commands end in CR and/or LF, or after SILENCE seconds without input (the program sends "PE",
-"RE" and "DB n" with no terminator); they are not case-sensitive; unknown ones get no reply.
+Commands end in CR and/or LF; one with no argument also ends after SILENCE seconds without input
+(the program sends "PE" and "RE" with no terminator), while one with an argument waits for its
+CR/LF. They are not case-sensitive; unknown ones get no reply.
 Replies end in CRLF; only records (and RF replies, for "]") hold RD, RV, BH or "]".
     HI          -> Hello
     QQ          stop the stream (quiet)           PE / RE   pause / resume it
@@ -90,7 +91,7 @@ VOFF_TRUE = 0.001       # V offset of the simulated sensor, every axis
 LP_ALPHA = 0.25         # low-pass filter coefficient per reading (LP 1)
 CA_TAU = 2.0            # s, time constant of the AC-coupling high-pass (CA 1)
 AC_WINDOW = 1.0         # s, window of the AC rms measurement (AC 1)
-SILENCE = 0.04          # s of silence that ends a command sent without CR/LF ("PE", "DB 12")
+SILENCE = 0.04          # s of silence that ends a command with no argument sent without CR/LF ("PE")
 MAX_STREAM_BACKLOG = 2048  # bytes queued before stream records are dropped (nobody reading)
 SOFTWARE_3D = "MDTUSBMAG3D V3.0"   # the program tests for this marker (3-axis probes only)
 SOFTWARE_1D = "USBMAG1 V3.0"
@@ -320,8 +321,8 @@ class Probe:
             self.command(line.decode("latin-1"))
 
     def check_silence(self, now):
-        """A command that came without CR/LF ends after SILENCE seconds of quiet."""
-        if self.inbuf and now - self.last_rx >= SILENCE:
+        """A command with no argument that came without CR/LF ends after SILENCE seconds of quiet."""
+        if self.inbuf and now - self.last_rx >= SILENCE and b" " not in self.inbuf.strip():
             line, self.inbuf = bytes(self.inbuf), bytearray()
             self.command(line.decode("latin-1"))
 
@@ -709,7 +710,7 @@ def main():
             timeout = 0.05
             for p in probes:
                 timeout = min(timeout, max(0.0, p.next_due - now))
-                if p.inbuf:
+                if p.inbuf and b" " not in p.inbuf.strip():
                     timeout = min(timeout, max(0.0, p.last_rx + SILENCE - now))
             rl = list(by_fd) + ([ino.fd] if ino.fd >= 0 else [])
             wl = [p.master for p in probes if p.out]

@@ -82,7 +82,9 @@ public class ProbeSettingsTests
             Settles(form, "Probe1FieldX", field, 0.1f);
         }
 
-        foreach (var (button, bits) in new[] { ("btnDigADCFast_Click", "12"), ("btnDigADCNorm_Click", "16") })
+        // The converter buttons of the digitizer page and of the data page.
+        foreach (var (button, bits) in new[] { ("btnDigADCFast_Click", "12"), ("btnDigADCNorm_Click", "16"),
+                                              ("btnDataCntrlsADCFast_Click", "12"), ("btnDataCntrlsADCNormal_Click", "16") })
         {
             form.Fire(button);
             form.Fire("btnDigSetADCBits_Click");

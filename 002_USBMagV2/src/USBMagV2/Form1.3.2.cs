@@ -159,7 +159,7 @@ namespace USBMagV2
             {
                 try
                 {
-                    SerialPort1.Write("DB 12");
+                    SerialPort1.Write("DB 12\r\n");
                 }
                 catch (Exception ex)
                 {
@@ -170,7 +170,7 @@ namespace USBMagV2
             {
                 try
                 {
-                    SerialPort2.Write("DB 12");
+                    SerialPort2.Write("DB 12\r\n");
                 }
                 catch (Exception ex)
                 {
@@ -192,7 +192,7 @@ namespace USBMagV2
             {
                 try
                 {
-                    SerialPort1.Write("DB 16");
+                    SerialPort1.Write("DB 16\r\n");
                 }
                 catch (Exception ex)
                 {
@@ -203,7 +203,7 @@ namespace USBMagV2
             {
                 try
                 {
-                    SerialPort2.Write("DB 16");
+                    SerialPort2.Write("DB 16\r\n");
                 }
                 catch (Exception ex)
                 {

@@ -129,7 +129,7 @@ namespace USBMagV2
 			{
 				try
 				{
-					SerialPort1.Write("DB 12");
+					SerialPort1.Write("DB 12\r\n");
 				}
 				catch (Exception ex)
 				{
@@ -140,7 +140,7 @@ namespace USBMagV2
 			{
 				try
 				{
-					SerialPort2.Write("DB 12");
+					SerialPort2.Write("DB 12\r\n");
 				}
 				catch (Exception ex)
 				{
@@ -161,7 +161,7 @@ namespace USBMagV2
 			{
 				try
 				{
-					SerialPort1.Write("DB 16");
+					SerialPort1.Write("DB 16\r\n");
 				}
 				catch (Exception ex)
 				{
@@ -172,7 +172,7 @@ namespace USBMagV2
 			{
 				try
 				{
-					SerialPort2.Write("DB 16");
+					SerialPort2.Write("DB 16\r\n");
 				}
 				catch (Exception ex)
 				{
