@@ -66,6 +66,13 @@ public class CalibrationTests : IDisposable
                 form.Fire("btContinueCOM_Click");
                 form.Fire("btnSensor_Click");
                 form.Fire("btnCalToField_Click");
+                // Probe 2, whose port is closed: start and stop send it nothing.
+                form.Get<ComboBox>("cboCalSelProbe").SelectedIndex = 2;
+                form.Fire("btnCalStart_Click");
+                form.Fire("btnCalStop_Click");
+                Assert.StartsWith("Probe 2 calibration data acquired.", form.TextOf("txtCalReadBuffer"));
+                form.Get<ComboBox>("cboCalSelProbe").SelectedIndex = 1;
+
                 form.Get<Control>("txtCalField").Text = "20";   // twice the true field: the slope comes out halved
                 form.Fire("btnCalStart_Click");
                 var points = form.Get<Chart>("CalChart").Series[0].Points;
@@ -96,6 +103,7 @@ public class CalibrationTests : IDisposable
                 Assert.StartsWith("Old Cal:  6.25", form.TextOf("txtCalReadBuffer"));   // read back from the EEPROM
                 Assert.Equal(-6.25, Num(form, "txtCalSlope"), 0.02);
                 Assert.Equal(Color.LightGreen, form.Get<Control>("btnCalPolarity").BackColor);
+                Assert.True(form.Get<Timer>("CalTimer").Enabled && form.Get<Timer>("GUITimer").Enabled, "timers left stopped");
                 form.Fire("btnCalReturn_Click");
                 Assert.Equal(20, LastX(form), 0.1);
             }
@@ -145,6 +153,14 @@ public class CalibrationTests : IDisposable
                 Assert.Equal(3, lines.Length);
                 Assert.StartsWith("Sensor ID,date,firmware,time,", lines[0]);
                 Assert.StartsWith(form.TextOf("txtInitSensorID") + "," + form.TextOf("txtInitDate") + ",", lines[2]);
+
+                // Where the decimal mark is a comma, the new ID still holds whole seconds.
+                form.Get<Control>("txtInitSensorID").Text = "";
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { using (Harness.Answer("No")) form.Fire("btnInitIDLin_Click"); }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+                Assert.Matches("^TMR2-[0-9]+$", form.TextOf("txtInitSensorID"));
             }
             finally { form.Dispose(); }
         }
@@ -277,11 +293,16 @@ public class CalibrationTests : IDisposable
     }
 
     // WrtEEPROMVerify (Save in EEPROM): a value whose stored read-back is already within +-5% is not
-    // rewritten; one outside the band is written and read back. EEPROM 2 holds 80 (1000/12.5).
+    // rewritten; one outside the band, or of the other sign, is written and read back. EEPROM 2 holds
+    // 80 (1000/12.5), EEPROM 1 the offset 0.001. A slope that does not parse writes nothing. Either way
+    // the button and the timers are back as before.
     [Theory]
-    [InlineData("12.048", 80.0)]     // 1000/12.048 = 83.0: 80 is inside 78.85..87.15, kept
-    [InlineData("13.158", 76.0)]     // 76.0: 80 is outside 72.2..79.8, rewritten
-    public void EepromWriteVerifyTolerance(string slope, double stored)
+    [InlineData("12.048", null, "SW 12.048", 80.0, 0.001)]     // 1000/12.048 = 83.0: 80 is inside 78.85..87.15, kept
+    [InlineData("13.158", null, "SW 13.158", 76.0, 0.001)]     // 76.0: 80 is outside 72.2..79.8, rewritten
+    [InlineData("-12.5", null, "SW -12.5", -80.0, 0.001)]
+    [InlineData("12.5", "0", "SW 12.5", 80.0, 0.0)]
+    [InlineData("x", null, "ERROR!", 80.0, 0.001)]
+    public void EepromWriteVerifyTolerance(string slope, string offset, string text, double stored, double storedOffset)
     {
         using (new Probe("--axes 1", Port))
         {
@@ -290,10 +311,16 @@ public class CalibrationTests : IDisposable
             {
                 form.Fire("btnCalToField_Click");
                 form.Get<Control>("txtCalSlope").Text = slope;
-                form.Get<CheckBox>("cbCalOffset").Checked = false;
+                form.Get<CheckBox>("cbCalOffset").Checked = offset != null;
+                form.Get<Control>("txtCalOffset").Text = offset;
                 form.Fire("btnCalEEPROM_Click");
-                Assert.StartsWith("SW " + slope, form.TextOf("txtCalReadBuffer"));
-                Assert.Equal(stored, double.Parse((string)form.Call("GetMemString", form.Get<SerialPort>("SerialPort1"), 2)), 0.01);
+                Assert.StartsWith(text, form.TextOf("txtCalReadBuffer"));
+                if (offset != null) Assert.Contains("OW " + offset + "\r\n", form.TextOf("txtCalReadBuffer"));
+                var port = form.Get<SerialPort>("SerialPort1");
+                Assert.Equal(stored, double.Parse((string)form.Call("GetMemString", port, 2)), 0.01);
+                Assert.Equal(storedOffset, double.Parse((string)form.Call("GetMemString", port, 1)), 6);
+                Assert.Equal(Color.DarkTurquoise, form.Get<Control>("btnCalEEPROM").BackColor);
+                Assert.True(form.Get<Timer>("CalTimer").Enabled && form.Get<Timer>("GUITimer").Enabled, "timers left stopped");
             }
             finally { form.Dispose(); }
         }

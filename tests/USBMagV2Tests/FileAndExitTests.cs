@@ -70,6 +70,9 @@ public class FileAndExitTests : IDisposable
             Assert.True(block.Length > 20);
             Assert.All(block.Skip(2), row => Assert.Equal(6, row.Split(',').Length));
             Assert.StartsWith("0,", block[2]);
+            // A second export to the same file replaces it, once the overwrite is confirmed.
+            using (Harness.Answer("Save", export)) using (Harness.Answer("OK")) form.Fire("btnFileExport_Click");
+            Assert.Single(Blocks(export));
 
             using (Harness.Answer("Save", log)) form.Fire("btnFileDataLog_Click");
             Assert.False(File.Exists(log));
@@ -117,6 +120,9 @@ public class FileAndExitTests : IDisposable
             times.AddRange(Enumerable.Range(1, 20).Select(i => 9 + i / 8f).ToArray());
             form.Get<Control>("txtChartDataPts").Text = "20";
             Assert.StartsWith("Probe 1 Sample Frequency = 8.000 Hz\r\n", MessageOf(form, "btnDigitizerGetSampFreq_Click"));
+            // A point count that is no number takes every step: 9 of 1 s and 20 of 0.125 s.
+            form.Get<Control>("txtChartDataPts").Text = "x";
+            Assert.StartsWith("Probe 1 Sample Frequency = " + (29 / 11.5f).ToString("F3") + " Hz\r\n", MessageOf(form, "btnDigitizerGetSampFreq_Click"));
         }
     }
 

@@ -161,7 +161,7 @@ public class GuiTests
     // Each value stops at a different place in GetStartupFromInitFile.
     [Theory]
     [InlineData(null, false, "1000", 50f, false)]                                                  // no file: designer values
-    [InlineData("Language:zh\r\nDataPts:\r\nAGR:20\r\n", true, "1000", 50f, false)]                // empty DataPts ends the parse
+    [InlineData("Language:zh\r\nDataPts:\r\nAGR:20\r\n", true, "1000", 20f, false)]                // empty DataPts keeps 1000; AGR still read
     [InlineData("Language: ZH\r\nDataPts:300\r\nAGR:12.5\r\nsuperuser\r\n", false, "300", 50f, false)] // digits only; exact words
     [InlineData("DataPts:1000\r\nAGR:0\r\n", false, "1000", 50f, false)]                            // 0 keeps the box's range
     [InlineData("Language:ZH\nDataPts:300\nAGR:20\nSuperUser", false, "1000", 50f, true)]         // LF alone runs values together

@@ -384,6 +384,22 @@ public class LiveDataTests
             Holds(form, 1.1f, 0.3f, ys, zs);
     }
 
+    // A list past MAXELEMENTS clears the charts, the lists and the buffers, and the parse ends without an error.
+    [Theory]
+    [InlineData("sp1_parse", "SP1Buf", "Probe1FieldX")]
+    [InlineData("sp2_parse", "SP2Buf", "Probe2FieldX")]
+    public void OverflowClearsEverythingAndTheParseEnds(string parse, string buf, string list)
+    {
+        using (var form = Harness.NewForm())
+        {
+            form.Set("MAXELEMENTS", 1);
+            form.Set(buf, "RD 1,0.5\r\nRD 2,0.6\r\nRD 3,0.7\r\n");
+            form.Call(parse);
+            Assert.Empty(form.Get<ArrayList>(list));
+            Assert.Equal("", form.Get<string>(buf));
+        }
+    }
+
     [Fact]
     public void CorrNumsRangeZeroesValuesBeyondOneBillionInTheFirstLen()
     {

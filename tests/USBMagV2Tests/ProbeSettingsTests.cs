@@ -242,6 +242,10 @@ public class ProbeSettingsTests
             form.Fire("btnManOffsetUpdate_Click");
             Assert.Equal(offset, form.TextOf("txtManOffsetPresent"));
         }
+        // Text that is no number is marked and nothing is sent.
+        Type(form, "txtManOffsetDesired", "x");
+        form.Fire("btnManOffsetSet_Click");
+        Assert.Equal(new[] { "0.003", "Not Valid" }, new[] { form.TextOf("txtManOffsetPresent"), form.TextOf("txtManOffsetDesired") });
         form.Fire("btnManOffsetReturn_Click");
 
         // Sensitivity of probe 2, chosen by index 2.

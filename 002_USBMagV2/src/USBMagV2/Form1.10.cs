@@ -436,11 +436,11 @@ namespace USBMagV2
                 txtInitTime.Text = now.ToString("HHmmss");
 
             if ((txtInitSensorID.Text.Length < 1) || (txtInitSensorID.Text.Contains("\u00FF\u00FF")) || (txtInitSensorID.Text == "nan"))
-                txtInitSensorID.Text = cboInitProbeType.Text + "-" + timeSpan.TotalSeconds.ToString().Split(new char[] { '.' })[0];
+                txtInitSensorID.Text = cboInitProbeType.Text + "-" + timeSpan.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(new char[] { '.' })[0];
             else
             {
                 if (System.Windows.Forms.MessageBox.Show("Sensor ID previously programmed, overwrite?", "Warning!", System.Windows.Forms.MessageBoxButtons.YesNo) == DialogResult.Yes)
-                    txtInitSensorID.Text = cboInitProbeType.Text + "-" + timeSpan.TotalSeconds.ToString().Split(new char[] { '.' })[0];
+                    txtInitSensorID.Text = cboInitProbeType.Text + "-" + timeSpan.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(new char[] { '.' })[0];
             }
 
             // An index outside 0–4 keeps this default set, in which only A1 is 1.
@@ -532,9 +532,9 @@ namespace USBMagV2
         private bool WriteVerifyEEPROM(SerialPort SP, int addr, string value)
         {
             var boolReturn = false;
-            // A value containing "nan" or an empty value is rejected before anything is sent, so
-            // no port traffic or timer change happens.
-            if (value.Contains("nan") || (value == ""))
+            // A value containing "nan" or an empty value, or a closed port, is rejected before
+            // anything is sent, so no port traffic or timer change happens.
+            if (value.Contains("nan") || (value == "") || !SP.IsOpen)
                 return false;  // don't bother trying because bad data.
 
             bool bEventsStoppedForWrite = false;
@@ -577,18 +577,18 @@ namespace USBMagV2
             // is correct.  Need to remove the last 2 to 3
             // characters of the value because it has
             // "\r" after it.
+            value = value.Trim();
             var lReturn = value.Length;
-            // Values longer than 4 characters lose their last 2 before the match, and 3 or 4
-            // characters lose 1. "1.234567" is matched as "1.2345", and "0.5" as "0.". Values of 1
-            // or 2 characters are compared whole.
+            // Values longer than 4 characters lose their last 2 before the match, so "1.234567" is
+            // matched as "1.2345". Values of up to 4 characters are compared whole, and spaces
+            // around a value do not count.
             if (lReturn > 4)
                 value = value.Remove(lReturn - 2);
-            else if (lReturn > 2)
-                value = value.Remove(lReturn - 1);
-            
-            // Either string may contain the other. A short or partial reply that is a piece of the
-            // written value also counts as verified.
-            if (s.Contains(value))
+            // Only the stored text of the reply counts, not the address in "rf[n]:", and it must
+            // begin with the value. A short or partial stored text that is a piece of the written
+            // value also counts as verified.
+            s = getBetween(s, "]:", "\r").Trim();
+            if (s.StartsWith(value))
                 boolReturn = true;
             else if ((s.Length > 0) && value.Contains(s))
                 boolReturn = true;
@@ -631,6 +631,8 @@ namespace USBMagV2
             {
                 return false;
             }
+            // So does a closed port.
+            if (!SP.IsOpen) return false;
 
             bool addressResponded = false;
             bool bEventsStoppedForWrite = false;
@@ -681,12 +683,12 @@ namespace USBMagV2
                 return false;
             }
 
-            // A read-back passes when the written magnitude is at most 1.1 times the read-back
-            // magnitude. Writing 10.0 passes on 9.5 (10.45 >= 10) and fails on 9.0 (9.9 < 10). Any
-            // larger read-back passes. With deadZone at 0 the lower test always holds.
+            // A read-back of the same sign passes when the written magnitude is at most 1.1 times,
+            // and at least 0.9 times, the read-back magnitude. Writing 10.0 passes on 9.5 (10.45 >=
+            // 10) and fails on 9.0 (9.9 < 10), on 11.5 (10.35 > 10) and on -10.
             float tolerance = 1.10F;
-            float deadZone = 0.0F;
-            if (Math.Abs(tolerance * flt2) >= Math.Abs(flt) && Math.Abs(deadZone * flt2) <= Math.Abs(flt))
+            float deadZone = 0.90F;
+            if (Math.Abs(tolerance * flt2) >= Math.Abs(flt) && Math.Abs(deadZone * flt2) <= Math.Abs(flt) && (flt2 < 0) == (flt < 0))
             {
                 addressResponded = true;
             }

@@ -485,9 +485,9 @@ namespace USBMagV2
                 }
                 catch { }
             }
-            // i is below maxCnt only when the loop ended because the reply text was seen. Then the
-            // status goes Red. After 20 tries without it, the status goes LightGreen.
-            if (i < maxCnt)
+            // The colour shows the correction state: Red once the reply text was seen, also on the
+            // last try, and LightGreen after 20 tries without it.
+            if (sResp.Contains("Ortho Disabled"))
             {
                 txtOCOrthoStat.BackColor = System.Drawing.Color.Red;
             }

@@ -252,9 +252,9 @@ namespace USBMagV2 {
                 Hf[0, 0] = xm0 / wm0 + kxp;
                 Hf[1, 0] = ym0 / wm0 + kyp;
                 Hf[2, 0] = zm0 / wm0 + kzp;
-                Hf[0, 1] = xm1 / wm1 - kxp;
-                Hf[1, 1] = ym1 / wm1 - kyp;
-                Hf[2, 1] = zm1 / wm1 - kzp;
+                Hf[0, 1] = xm1 / wm1 + kxp;
+                Hf[1, 1] = ym1 / wm1 + kyp;
+                Hf[2, 1] = zm1 / wm1 + kzp;
                 Hf[0, 2] = xm2 / wm2 + kxp;
                 Hf[1, 2] = ym2 / wm2 + kyp;
                 Hf[2, 2] = zm2 / wm2 + kzp;
@@ -435,8 +435,8 @@ namespace USBMagV2 {
                 try { Waitms(100); strTemp = strTemp + ReadCOMAsync(SerialPort1); } catch { }
                 llp = llp + 1;
             }
-            // llp stays below 20 only when the loop exits because it saw the confirmation text.
-            if (llp < 20) {
+            // The confirmation text counts even when it came on the last attempt.
+            if (strTemp.Contains("Ortho Enabled")) {
                 txtOCOrthoStat.BackColor = Color.LightGreen;
             } else {
                 txtOCOrthoStat.BackColor = Color.Red;
@@ -454,7 +454,7 @@ namespace USBMagV2 {
             }
             // The colour shows the correction state: red once "Ortho Disabled" is confirmed, green
             // if no confirmation arrives.
-            if (llp < 20) {
+            if (strTemp.Contains("Ortho Disabled")) {
                 txtOCOrthoStat.BackColor = Color.Red;
             } else {
                 txtOCOrthoStat.BackColor = Color.LightGreen;
@@ -583,8 +583,8 @@ namespace USBMagV2 {
 
                     try {
                         //Optimize Latency Timer
-                        Registry.LocalMachine.OpenSubKey(rk, true)
-                            .SetValue("LatencyTimer", iLatency, RegistryValueKind.DWord);
+                        RegistryKey DevParams = Registry.LocalMachine.OpenSubKey(rk, true);
+                        DevParams.SetValue("LatencyTimer", iLatency, RegistryValueKind.DWord);
 
                         //Optimize Buffers   BufferSize = (byte(index2) + 1) * 64)
                         //Optimize Send/Transmit Buffers
@@ -593,8 +593,8 @@ namespace USBMagV2 {
                         //need to include User Settings
                         bNewPC[2] = bRecvBuff;
                         bNewPC[3] = bSendBuff;
-                        Registry.LocalMachine.OpenSubKey(rk, true)
-                            .SetValue("ConfigData", bNewPC, RegistryValueKind.Binary);
+                        DevParams.SetValue("ConfigData", bNewPC, RegistryValueKind.Binary);
+                        DevParams.Close();
 
                         //update
                         GetPortData();
@@ -623,13 +623,17 @@ namespace USBMagV2 {
         /// <summary>
         /// Caches the port name, latency timer and ConfigData for every subkey of FTDIBUS, treating
         /// each subkey as one port. A missing PortName reads as "COM1" and a missing LatencyTimer
-        /// as 16. Returns the count and also stores it in PortCount.
+        /// as 16, also when the 0000 key is missing, and a missing ConfigData leaves its row zero.
+        /// A missing FTDIBUS key counts as no port. Returns the count and also stores it in
+        /// PortCount.
         /// </summary>
         public int GetPortData()
         {
             int PortCount_temp = -1;
 
-            PortVID = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Enum\FTDIBUS").GetSubKeyNames();
+            RegistryKey FTDIDev = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Enum\FTDIBUS");
+            PortVID = FTDIDev?.GetSubKeyNames() ?? new string[0];
+            FTDIDev?.Close();
             PortCount_temp = PortVID.Count();
             if (PortCount_temp > 0) {
                 // With zero subkeys the arrays from an earlier call are kept, so readers must stay
@@ -643,9 +647,10 @@ namespace USBMagV2 {
                     string rk = "HKEY_LOCAL_MACHINE" +
                             @"\System\CurrentControlSet\Enum\FTDIBUS\" +
                             PortVID[cbi] + @"\0000\Device Parameters";
-                    PortNames[cbi] = (string)Registry.GetValue(rk, "PortName", "COM1");
-                    PortLatency[cbi] = (int)Registry.GetValue(rk, "LatencyTimer", 16);
-                    byte[] PortCDt = (byte[])Registry.GetValue(rk, "ConfigData", 0);
+                    // GetValue gives null, not the default, when the key itself is missing.
+                    PortNames[cbi] = (string)Registry.GetValue(rk, "PortName", null) ?? "COM1";
+                    PortLatency[cbi] = (int?)Registry.GetValue(rk, "LatencyTimer", null) ?? 16;
+                    byte[] PortCDt = (byte[])Registry.GetValue(rk, "ConfigData", null) ?? new byte[0];
                     for (int ij = 0; ij < PortCDt.Count(); ij++) {
                         PortCD[cbi, ij] = PortCDt[ij];
                     }

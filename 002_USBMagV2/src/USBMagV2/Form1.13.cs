@@ -181,6 +181,7 @@ namespace USBMagV2
                             // Write rows in a loop.
                             for (int iRow = 0; iRow < iMaxArrayRows; iRow++)
                             {
+                                int iRowStart = DataLogStrBuild.Length;
                                 try
                                 {
                                     if (iRow < iRows1)
@@ -211,7 +212,8 @@ namespace USBMagV2
                                     DataLogStrBuild.Append("\r\n");
 
                                 }
-                                catch { }
+                                // A row cut short is dropped whole.
+                                catch { DataLogStrBuild.Length = iRowStart; }
                             }
                             try
                             {
@@ -242,6 +244,7 @@ namespace USBMagV2
                         // Write rows in a loop.
                         for (int iRow = 0; iRow < iRows1; iRow++)
                         {
+                            int iRowStart = DataLogStrBuild.Length;
                             try
                             {
                                 DataLogStrBuild.Append((float)t1array[iRow] - (float)t1array[0] + "," + B1xarray[iRow]);
@@ -251,7 +254,7 @@ namespace USBMagV2
                                 }
                                 DataLogStrBuild.Append("\r\n");
                             }
-                            catch { }
+                            catch { DataLogStrBuild.Length = iRowStart; }
                         }
                         try
                         {
@@ -271,6 +274,7 @@ namespace USBMagV2
                         // Write rows in a loop.
                         for (int iRow = 0; iRow < iRows2; iRow++)
                         {
+                            int iRowStart = DataLogStrBuild.Length;
                             try
                             {
                                 DataLogStrBuild.Append((float)t2array[iRow] - (float)t2array[0] + "," + B2xarray[iRow]);
@@ -280,7 +284,7 @@ namespace USBMagV2
                                 }
                                 DataLogStrBuild.Append("\r\n");
                             }
-                            catch { }
+                            catch { DataLogStrBuild.Length = iRowStart; }
                         }
                         try
                         {
@@ -404,6 +408,7 @@ namespace USBMagV2
             string strDisplayText = string.Empty;
 
             int iStartOfArray = 0;
+            int iChartPts;
 
             if (SerialPort1.IsOpen)
             {
@@ -411,12 +416,12 @@ namespace USBMagV2
                 if (Probe1Times.Count > 10)
                 {
                     (t1Count) = Probe1Times.Count;
-                    if (t1Count > int.Parse(txtChartDataPts.Text))
+                    if (int.TryParse(txtChartDataPts.Text, out iChartPts) && t1Count > iChartPts)
                     {
                         // Each step uses the previous sample, so the start index is at least 1.
                         // When more samples than N exist, the start index is Count - N, which
-                        // gives N steps.
-                        iStartOfArray = t1Count - int.Parse(txtChartDataPts.Text);
+                        // gives N steps. A point count that is no number takes every sample.
+                        iStartOfArray = t1Count - iChartPts;
                     }
                     else { iStartOfArray = 1; }
                     // The sample rate is the inverse of the mean positive time step over the last
@@ -456,9 +461,9 @@ namespace USBMagV2
                     if (Probe2Times.Count > 10)
                     {
                         (t1Count) = Probe2Times.Count;
-                        if (t1Count > int.Parse(txtChartDataPts.Text))
+                        if (int.TryParse(txtChartDataPts.Text, out iChartPts) && t1Count > iChartPts)
                         {
-                            iStartOfArray = t1Count - int.Parse(txtChartDataPts.Text);
+                            iStartOfArray = t1Count - iChartPts;
                         }
                         else { iStartOfArray = 1; }
                         iSMP = 0; iDIVcnt = 0;

@@ -81,7 +81,7 @@ namespace USBMagV2
             btnSenCalCoefGo.BackColor = System.Drawing.Color.Green;
             if (iSelectedAxis > 2 || iSelectedAxis < 0)
             {
-                iSelectedAxis = cboCalCoefSensorAxis.SelectedIndex;
+                iSelectedAxis = 0;
             }
             txtSenCalCalValidLED.BackColor = System.Drawing.Color.DarkRed;
             txtSenCalLinValidLED.BackColor = System.Drawing.Color.DarkRed;
@@ -305,7 +305,7 @@ namespace USBMagV2
                     for (index = 0; index < lineount; index++)
                     {
                         PC.WriteLine(txtCLMessage.Lines[index]);
-                        if (index > 0) Waitms(delay);
+                        Waitms(delay);
                     }
                     // Cleared only when the port was open and every line went out without an
                     // exception; otherwise the text stays for resending.

@@ -232,9 +232,9 @@ namespace USBMagV2
 
 
                 e = getBetween(TmpBuf, "DataPts:", "\r");
-                // An empty value passes IsAllDigits, and int.Parse then throws, so parsing stops
-                // in the outer catch and AGR is not read. A number too big for int does the same.
-                if (IsAllDigits(e) && int.Parse(e) > 0)
+                // An empty value (no DataPts line) is skipped. A number too big for int throws, so
+                // parsing stops in the outer catch and AGR is not read.
+                if (e != "" && IsAllDigits(e) && int.Parse(e) > 0)
                 {
                     txtChartDataPts.Text = e;
                 }

@@ -78,7 +78,7 @@ namespace USBMagV2
             DataCntrlsChart.ChartAreas[0].AxisX2.MajorTickMark.Enabled = false;
 
             DataCntrlsChart.ChartAreas[0].AxisY2.Enabled = System.Windows.Forms.DataVisualization.Charting.AxisEnabled.True;
-            DataCntrlsChart.ChartAreas[0].AxisX2.LineWidth = 2;
+            DataCntrlsChart.ChartAreas[0].AxisY2.LineWidth = 2;
             DataCntrlsChart.ChartAreas[0].AxisY2.LabelStyle.Enabled = false;
             DataCntrlsChart.ChartAreas[0].AxisY2.MajorGrid.Enabled = false;
             DataCntrlsChart.ChartAreas[0].AxisY2.MajorTickMark.Enabled = false;
@@ -159,7 +159,7 @@ namespace USBMagV2
             CalChart.ChartAreas[0].AxisX2.MajorTickMark.Enabled = false;
 
             CalChart.ChartAreas[0].AxisY2.Enabled = System.Windows.Forms.DataVisualization.Charting.AxisEnabled.True;
-            CalChart.ChartAreas[0].AxisX2.LineWidth = 2;
+            CalChart.ChartAreas[0].AxisY2.LineWidth = 2;
             CalChart.ChartAreas[0].AxisY2.LabelStyle.Enabled = false;
             CalChart.ChartAreas[0].AxisY2.MajorGrid.Enabled = false;
             CalChart.ChartAreas[0].AxisY2.MajorTickMark.Enabled = false;
@@ -180,7 +180,7 @@ namespace USBMagV2
             chChartOnly.ChartAreas[0].AxisX2.MajorTickMark.Enabled = false;
 
             chChartOnly.ChartAreas[0].AxisY2.Enabled = System.Windows.Forms.DataVisualization.Charting.AxisEnabled.True;
-            chChartOnly.ChartAreas[0].AxisX2.LineWidth = 2;
+            chChartOnly.ChartAreas[0].AxisY2.LineWidth = 2;
             chChartOnly.ChartAreas[0].AxisY2.LabelStyle.Enabled = false;
             chChartOnly.ChartAreas[0].AxisY2.MajorGrid.Enabled = false;
             chChartOnly.ChartAreas[0].AxisY2.MajorTickMark.Enabled = false;

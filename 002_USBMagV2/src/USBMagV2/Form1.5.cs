@@ -39,10 +39,11 @@ namespace USBMagV2
             else { iAnGuageCnt++; }
             try
             {
-                // Any integer is accepted here, including zero or negatives. Only non-numeric text
-                // falls back to 1000 and turns the box pink.
+                // Any integer from zero up is accepted here. Non-numeric text and negatives fall
+                // back to 1000 and turn the box pink.
                 i = int.Parse(txtChartDataPts.Text);
                 txtChartDataPts.BackColor = Color.White;
+                if (i < 0) { i = 1000; txtChartDataPts.BackColor = Color.Pink; }
             }
             catch { i = 1000;
                 txtChartDataPts.BackColor = Color.Pink;
@@ -235,7 +236,7 @@ namespace USBMagV2
                                 // Only probe-2 samples later than the last plotted point in series
                                 // 3 are appended.
                                 xnow = 0;
-                                if (DataCntrlsChart.Series[3].Points.Count == 0) { xnow = 0; }
+                                if (DataCntrlsChart.Series[3].Points.Count == 0) { xnow = -1; }
                                 else { xnow = (float)DataCntrlsChart.Series[3].Points.Last().XValue; }
                                 if (Probe2FieldY.Count > 0)
                                 {

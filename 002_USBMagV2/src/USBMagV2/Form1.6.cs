@@ -189,8 +189,8 @@ namespace USBMagV2
         #region Serial Port
         /// <summary>
         /// DataReceived is raised on a thread-pool thread, so the append to SP1Buf is done under
-        /// SP1Bufflock. When bBufferCOM is false, nothing is read and bytes stay in the port's
-        /// input buffer.
+        /// SP1Bufflock and the status light is set on the UI thread. When bBufferCOM is false,
+        /// nothing is read and bytes stay in the port's input buffer.
         /// </summary>
         private void SerialPort1_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -207,9 +207,9 @@ namespace USBMagV2
                     else { while (SerialPort1.BytesToRead > 0) { a += (SerialPort1.ReadExisting()); } }
 
                     lock (SP1Bufflock) { SP1Buf += a; }
-                    lblCOMPortStatus.BackColor = Color.LightGreen;
+                    BeginInvoke((MethodInvoker)(() => lblCOMPortStatus.BackColor = Color.LightGreen));
                 }
-                catch { lblCOMPortStatus.BackColor = Color.Red; Waitms(500); SerialPort1.ReadExisting(); SP1Buf = ""; SP2Buf = "";  SetText("#1 Data Received Exception\r\n"); }
+                catch { BeginInvoke((MethodInvoker)(() => lblCOMPortStatus.BackColor = Color.Red)); Waitms(500); try { SerialPort1.ReadExisting(); } catch { } SP1Buf = ""; SP2Buf = "";  SetText("#1 Data Received Exception\r\n"); }
             }
         }
         /// <summary>
@@ -226,9 +226,9 @@ namespace USBMagV2
                     else { while (SerialPort2.BytesToRead > 0) { a += (SerialPort2.ReadExisting()); } }
 
                     lock (SP2Bufflock) { SP2Buf += a; }
-                    lblCOMPortStatus.BackColor = Color.LightGreen;
+                    BeginInvoke((MethodInvoker)(() => lblCOMPortStatus.BackColor = Color.LightGreen));
                 }
-                catch { lblCOMPortStatus.BackColor = Color.Red; Waitms(500); SerialPort2.ReadExisting(); SP1Buf = ""; SP2Buf = "";  SetText("#2 Data Received Exception\r\n"); }
+                catch { BeginInvoke((MethodInvoker)(() => lblCOMPortStatus.BackColor = Color.Red)); Waitms(500); try { SerialPort2.ReadExisting(); } catch { } SP1Buf = ""; SP2Buf = "";  SetText("#2 Data Received Exception\r\n"); }
             }
         }       
 
@@ -402,8 +402,11 @@ namespace USBMagV2
                         catch {SetText("Exception clear B1x\r\n"); }
                     }
                     // Keeps everything after the frame's '\r'. The leftover '\n' stays in front of
-                    // the next frame.
-                    temp = SP1Buf.Substring(endLoc + 1);
+                    // the next frame. An unfinished frame is kept from its "RD ", and a buffer that
+                    // the clear above has emptied is left as it is.
+                    if (endLoc < 0) { temp = SP1Buf.Substring(startLoc); }
+                    else if (endLoc < SP1Buf.Length) { temp = SP1Buf.Substring(endLoc + 1); }
+                    else { temp = SP1Buf; }
                     SP1Buf = "";
                     SP1Buf = temp;
                 }
@@ -658,7 +661,9 @@ namespace USBMagV2
                             try { if (Probe2FieldX.Count > MAXELEMENTS) { ClearChart(); } }
                             catch { SetText("Exception clear B2x\r\n"); }
                         }
-                        temp = SP2Buf.Substring(endLoc + 1);
+                        if (endLoc < 0) { temp = SP2Buf.Substring(startLoc); }
+                        else if (endLoc < SP2Buf.Length) { temp = SP2Buf.Substring(endLoc + 1); }
+                        else { temp = SP2Buf; }
                         SP2Buf = "";
                         SP2Buf = temp;
                     }
@@ -917,7 +922,8 @@ namespace USBMagV2
         private void btnDataCntrlsPause_Click(object sender, EventArgs e)
             {
             // The button shows the next action, so it reads Resume once paused. The text is set
-            // before the state changes.
+            // before the state changes, and again from the state at the end, so a press that
+            // changes nothing (port 1 closed, a failed write) leaves it as it was.
             if (bPaused)
                 btnDataCntrlsPause.Text = GetResourceString("Pause");                
             else
@@ -958,6 +964,7 @@ namespace USBMagV2
                 catch { }
 
             }
+            btnDataCntrlsPause.Text = GetResourceString(bPaused ? "Resume" : "Pause");
         }
 
         #endregion

@@ -53,6 +53,7 @@ namespace USBMagV2
                     {
                         fCalSlope = 0;
                         txtCalReadBuffer.Text = "ERROR!";
+                        btnCalSetSensor.BackColor = Color.DarkTurquoise;
                         return;
                     }
                     SetAxisSensitivity(PC, cboCalSelComp.SelectedIndex, fCalSlope);
@@ -90,8 +91,8 @@ namespace USBMagV2
         /// <summary>
         /// Reads the float at memory address addr with "RF". While the read-back lies outside ±5%
         /// of value, it rewrites it with "WF" and reads again, up to 100 times. Returns true only
-        /// when the final read is inside the band. Example: value 400 accepts readings strictly
-        /// between 380 and 420.
+        /// when the final read is inside the band. Example: value 400 accepts readings from 380
+        /// to 420, and value -400 those from -420 to -380.
         /// </summary>
         private bool WrtEEPROMVerify(System.IO.Ports.SerialPort SP, int addr, float value)
         {
@@ -107,10 +108,10 @@ namespace USBMagV2
             int iTries = 0;
             int ilc = 0;         // loop counter
             float fv11, fv12;
-            // The bounds use magnitudes, so a read-back with the opposite sign of value also
-            // passes. With value 0 both bounds are 0, and the strict test below can never succeed.
-            fv12 = Math.Abs(1.05f * value);
-            fv11 = Math.Abs(0.95f * value);
+            // The bounds keep the sign of value, so a read-back with the opposite sign fails. With
+            // value 0 both bounds are 0, and only a read-back of 0 passes.
+            fv12 = Math.Max(1.05f * value, 0.95f * value);
+            fv11 = Math.Min(1.05f * value, 0.95f * value);
 
             strTxSensor = value.ToString();
             strRxSensor = "RF " + addr.ToString();
@@ -141,11 +142,11 @@ namespace USBMagV2
                 }
                 catch
                 {
-                    // A missing or unparsable reply becomes 0, which falls outside any non-zero
-                    // band and forces a write.
-                    fTemp = 0;
+                    // A missing or unparsable reply becomes NaN, which falls outside every band and
+                    // forces a write.
+                    fTemp = float.NaN;
                 }
-                while ((Math.Abs(fTemp) > fv12 || Math.Abs(fTemp) < fv11) && iTries < 100)
+                while (!(fTemp >= fv11 && fTemp <= fv12) && iTries < 100)
                 {
                     SP.WriteLine(strRxwd);
                     Waitms(500);
@@ -167,13 +168,13 @@ namespace USBMagV2
                     }
                     catch
                     {
-                        fTemp = 0;
+                        fTemp = float.NaN;
                     }
                     iTries++;
                 }
                 // Evaluated after the loop, so running out of 100 tries without a match returns
                 // false.
-                if (Math.Abs(fTemp) < fv12 && Math.Abs(fTemp) > fv11) bRead = true;
+                if (fTemp >= fv11 && fTemp <= fv12) bRead = true;
             }
             ParseDataTimer.Start();
             GUITimer.Start();
@@ -243,6 +244,8 @@ namespace USBMagV2
                         fCalSlope = 0;
                         txtCalReadBuffer.Text = "ERROR!";
                         CalTimer.Start();
+                        GUITimer.Start();
+                        btnCalEEPROM.BackColor = Color.DarkTurquoise;
                         return;
                     }
                     SetAxisSensitivity(PC, cboCalSelComp.SelectedIndex, fCalSlope);
@@ -273,8 +276,9 @@ namespace USBMagV2
                     {
                         fCalSlope = 0;
                         txtCalReadBuffer.Text = "ERROR!";
-                        btnCalSetSensor.BackColor = Color.DarkTurquoise;
+                        btnCalEEPROM.BackColor = Color.DarkTurquoise;
                         CalTimer.Start();
+                        GUITimer.Start();
                         return;
                     }
                     SetManualOffset(PC, cboCalSelComp.SelectedIndex, fCalSlope);
@@ -364,6 +368,8 @@ namespace USBMagV2
                 {
                     txtCalReadBuffer.Text = "Error";
                     btnCalPolarity.BackColor = Color.Red;
+                    CalTimer.Start();
+                    GUITimer.Start();
                     return;
                 }
                 // Write to EEPROM in cal mode
@@ -383,6 +389,8 @@ namespace USBMagV2
                 {
                     txtCalReadBuffer.Text = "Error writing to EEPROM";
                     btnCalPolarity.BackColor = Color.Red;
+                    CalTimer.Start();
+                    GUITimer.Start();
                     return;
                 }
                 // Change in regular mode
@@ -397,6 +405,8 @@ namespace USBMagV2
                 {
                     txtCalReadBuffer.Text = "Error changing presently used calibration\r\nTry restarting the program";
                     btnCalPolarity.BackColor = Color.Red;
+                    CalTimer.Start();
+                    GUITimer.Start();
                     return;
                 }
             }
@@ -404,6 +414,8 @@ namespace USBMagV2
             {
                 txtCalReadBuffer.Text = serialError;
             }
+            CalTimer.Start();
+            GUITimer.Start();
         }
     }
 }

@@ -136,7 +136,8 @@ namespace USBMagV2
             }
             bBufferCOM = temp;
             SerialPort1.WriteTimeout = -1;
-            btnSamples1.BackColor = Color.DarkTurquoise;
+            // A failed write stays red.
+            if (btnSamples1.BackColor == Color.Yellow) btnSamples1.BackColor = Color.DarkTurquoise;
         }
 
         private void btnSamples2_Click(object sender, EventArgs e)
@@ -162,7 +163,7 @@ namespace USBMagV2
             }
             bBufferCOM = temp;
             SerialPort2.WriteTimeout = -1;
-            btnSamples2.BackColor = Color.DarkTurquoise;
+            if (btnSamples2.BackColor == Color.Yellow) btnSamples2.BackColor = Color.DarkTurquoise;
         }
         /// /////////////// DIAGNOSTICS- end
 
@@ -577,18 +578,25 @@ namespace USBMagV2
         }
         private void btnManOffsetSet_Click(object sender, EventArgs e)
         {
+            float fOffset;
+            // Text that is no number is marked and nothing is sent.
+            if (!float.TryParse(txtManOffsetDesired.Text, out fOffset))
+            {
+                txtManOffsetDesired.Text = GetResourceString("Not_Valid");
+                return;
+            }
             btnManOffsetSet.BackColor = Color.Yellow;
             switch (cbManOffsetProbe.SelectedIndex)
             {
                 case 1:
                 default:
-                    SetManualOffset(SerialPort1, cbManOffsetAxis.SelectedIndex, float.Parse(txtManOffsetDesired.Text));
+                    SetManualOffset(SerialPort1, cbManOffsetAxis.SelectedIndex, fOffset);
                     // The offset is read back after setting, so the present box shows what the
                     // probe holds rather than what was typed.
                     txtManOffsetPresent.Text = GetProbeOffset(SerialPort1, cbManOffsetAxis.SelectedIndex).ToString();
                     break;
                 case 2:
-                    SetManualOffset(SerialPort2, cbManOffsetAxis.SelectedIndex, float.Parse(txtManOffsetDesired.Text));
+                    SetManualOffset(SerialPort2, cbManOffsetAxis.SelectedIndex, fOffset);
                     txtManOffsetPresent.Text = GetProbeOffset(SerialPort2, cbManOffsetAxis.SelectedIndex).ToString();
                     break;
             }
@@ -885,16 +893,17 @@ namespace USBMagV2
 
         /// <summary>
         /// Both ports share one status label, so red does not tell which port reported the error.
-        /// Nothing here resets it.
+        /// Nothing here resets it. The event comes on a thread-pool thread, so the label is set on
+        /// the UI thread.
         /// </summary>
         private void SerialPort1_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
-            lblCOMPortStatus.BackColor = Color.Red;
+            BeginInvoke((MethodInvoker)(() => lblCOMPortStatus.BackColor = Color.Red));
         }
 
         private void SerialPort2_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
-            lblCOMPortStatus.BackColor = Color.Red;
+            BeginInvoke((MethodInvoker)(() => lblCOMPortStatus.BackColor = Color.Red));
         }
 
         private void Form1_Resize(object sender, EventArgs e)

@@ -183,6 +183,7 @@ namespace USBMagV2
                             for (i = 0; i < Apnts; i++)
                             {
                                 pbarFileExport.Value = i;
+                                int iRowStart = DataString.Length;
 
                                 // Probe1
                                 try
@@ -227,17 +228,18 @@ namespace USBMagV2
                                 }
                                 catch
                                 {
-                                    // End of Data DataString
+                                    // End of Data DataString: a row cut short is dropped whole
+                                    DataString.Length = iRowStart;
                                 }
                             }
 
                             // write to disk
                             try
                             {
-                                // The second argument opens the file in append mode, so picking an
-                                // existing file adds to its end instead of replacing it. WriteLine
-                                // also adds one more line break after the last row.
-                                using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, true, Encoding.UTF8, 1024 * 64))
+                                // The second argument replaces an existing file, whose overwrite the
+                                // dialog has confirmed. WriteLine also adds one more line break after
+                                // the last row.
+                                using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, false, Encoding.UTF8, 1024 * 64))
                                 {
                                     sw.WriteLine(DataString.ToString());
                                 }
@@ -262,6 +264,7 @@ namespace USBMagV2
                         for (i = 0; i < PntsMax; i++)
                         {
                             pbarFileExport.Value = i;
+                            int iRowStart = DataString.Length;
                             try
                             {
                                 DataString.Append((((float)Atime[i]) - ((float)Atime[0])).ToString() + "," + Axdata[i].ToString());
@@ -270,14 +273,15 @@ namespace USBMagV2
                             }
                             catch
                             {
-                                // End of Data DataString
+                                // End of Data DataString: a row cut short is dropped whole
+                                DataString.Length = iRowStart;
                             }
                         }
 
                         // Write to Disk
                         try
                         {
-                            using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, true, Encoding.UTF8, 1024 * 64))
+                            using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, false, Encoding.UTF8, 1024 * 64))
                             {
                                 sw.WriteLine(DataString.ToString());
                             }
@@ -295,6 +299,7 @@ namespace USBMagV2
                         for (i = 0; i < Bpnts; i++)
                         {
                             pbarFileExport.Value = i;
+                            int iRowStart = DataString.Length;
                             try
                             {
                                 DataString.Append((((float)Btime[i]) - ((float)Btime[0])).ToString() + "," + Bxdata[i].ToString());
@@ -303,14 +308,15 @@ namespace USBMagV2
                             }
                             catch
                             {
-                                // End of Data DataString
+                                // End of Data DataString: a row cut short is dropped whole
+                                DataString.Length = iRowStart;
                             }
                         }
 
                         // Write Data Series B to Disk
                         try
                         {
-                            using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, true, Encoding.UTF8, 1024 * 64))
+                            using (StreamWriter sw = new StreamWriter(saveFileDialog1.FileName, false, Encoding.UTF8, 1024 * 64))
                             {
                                 sw.WriteLine(DataString.ToString());
                             }
@@ -897,20 +903,26 @@ namespace USBMagV2
                 default:
                     txtCalReadBuffer.Text = "Probe 1";
                     // "PE" is also the first command sent when calibration starts.
-                    SerialPort1.WriteLine("PE");  // stop data gather
-                    Waitms(200);
                     // After the 200 ms pause, any bytes still waiting on the port are read and
                     // discarded along with the buffered text. Only the selected probe's port is
-                    // handled.
-                    SerialPort1.ReadExisting();  // clear remaining buffer
+                    // handled, and only when it is open.
+                    if (SerialPort1.IsOpen)
+                    {
+                        SerialPort1.WriteLine("PE");  // stop data gather
+                        Waitms(200);
+                        SerialPort1.ReadExisting();  // clear remaining buffer
+                    }
                     SP1Buf = "";
                     break;
 
                 case 2:
                     txtCalReadBuffer.Text = "Probe 2";
-                    SerialPort2.WriteLine("PE");  // stop data gather
-                    Waitms(200);
-                    SerialPort2.ReadExisting();  // clear remaining buffer
+                    if (SerialPort2.IsOpen)
+                    {
+                        SerialPort2.WriteLine("PE");  // stop data gather
+                        Waitms(200);
+                        SerialPort2.ReadExisting();  // clear remaining buffer
+                    }
                     SP2Buf = "";
                     break;
             }//switch
