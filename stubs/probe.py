@@ -320,9 +320,12 @@ class Probe:
             line, self.inbuf = bytes(self.inbuf[:i]), self.inbuf[i + 1:]
             self.command(line.decode("latin-1"))
 
+    def ends_on_silence(self):
+        """Input without CR/LF that is a command with no argument, which SILENCE seconds of quiet end."""
+        return bool(self.inbuf) and b" " not in self.inbuf.strip()
+
     def check_silence(self, now):
-        """A command with no argument that came without CR/LF ends after SILENCE seconds of quiet."""
-        if self.inbuf and now - self.last_rx >= SILENCE and b" " not in self.inbuf.strip():
+        if self.ends_on_silence() and now - self.last_rx >= SILENCE:
             line, self.inbuf = bytes(self.inbuf), bytearray()
             self.command(line.decode("latin-1"))
 
@@ -710,7 +713,7 @@ def main():
             timeout = 0.05
             for p in probes:
                 timeout = min(timeout, max(0.0, p.next_due - now))
-                if p.inbuf and b" " not in p.inbuf.strip():
+                if p.ends_on_silence():
                     timeout = min(timeout, max(0.0, p.last_rx + SILENCE - now))
             rl = list(by_fd) + ([ino.fd] if ino.fd >= 0 else [])
             wl = [p.master for p in probes if p.out]

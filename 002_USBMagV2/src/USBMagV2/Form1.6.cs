@@ -922,13 +922,8 @@ namespace USBMagV2
         private void btnDataCntrlsPause_Click(object sender, EventArgs e)
             {
             // The button shows the next action, so it reads Resume once paused. The text is set
-            // before the state changes, and again from the state at the end, so a press that
-            // changes nothing (port 1 closed, a failed write) leaves it as it was.
-            if (bPaused)
-                btnDataCntrlsPause.Text = GetResourceString("Pause");                
-            else
-                btnDataCntrlsPause.Text = GetResourceString("Resume");
-
+            // from the state at the end, so a press that changes nothing (port 1 closed, a failed
+            // write) leaves it as it was.
             // Nothing is sent unless port 1 is open, even if port 2 is.
             if (SerialPort1.IsOpen)
             {
