@@ -260,7 +260,7 @@ public class LiveDataTests
                 form.Fire("btnViewDataControls_Click");
                 form.Fire("btnClrChart_Click");
                 // A binary frame is parsed once the next one is in the buffer, and a tick that finds one frame alone
-                // drops it (Form1.6.cs), so the wait holds the UI thread 60 ms a look, as a busy machine does.
+                // drops it (Form1.SerialParse.cs), so the wait holds the UI thread 60 ms a look, as a busy machine does.
                 Assert.True(Harness.PumpUntil(() => { System.Threading.Thread.Sleep(60); return Count(form, "Probe1Times") > 5 && Count(form, "Probe2Times") > 5; }), text);
                 Shows(form, text == "BH" ? "#1:  BH4" : "#1:  RD ");
                 Shows(form, text == "BH" ? "#2:  BH2" : "#2:  RD ");

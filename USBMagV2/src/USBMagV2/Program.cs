@@ -1,4 +1,4 @@
-// Start of the program. (Program.cs is a piece of Form1, not the start.)
+// Start of the program.
 using System;
 using System.Windows.Forms;
 
