@@ -202,7 +202,6 @@ namespace USBMagV2
                 // no final newline.
                 TmpBuf += "\r";
                 choofdlog.Dispose();
-                e = "";
                 e = getBetween(TmpBuf, "#", "\r");
 
                 bSuperUser = false;
