@@ -165,8 +165,7 @@ namespace USBMagV2
         {
             if (txtDataCntrlsReadBuffer.InvokeRequired)
             {
-                SetTextCallback d = new SetTextCallback(SetText);
-                this.Invoke(d, new object[] { text });
+                this.Invoke(new SetTextCallback(SetText), new object[] { text });
                 return;
             }
             if (txtDataCntrlsReadBuffer.Lines.Count() > txtDataCntrlsReadBuffer.Size.Height / 12)
