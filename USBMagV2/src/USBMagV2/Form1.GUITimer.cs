@@ -420,10 +420,10 @@ namespace USBMagV2
                             hi = (float)DataCntrlsChart.ChartAreas[0].AxisY.Maximum;
                         }
 
-                        DataCntrlsChart.ChartAreas[0].AxisY.Minimum = (double)lo;
-                        DataCntrlsChart.ChartAreas[0].AxisY.Maximum = (double)hi;
-                        DataCntrlsChart.ChartAreas[0].AxisY2.Minimum = (double)lo;
-                        DataCntrlsChart.ChartAreas[0].AxisY2.Maximum = (double)hi;
+                        DataCntrlsChart.ChartAreas[0].AxisY.Minimum = lo;
+                        DataCntrlsChart.ChartAreas[0].AxisY.Maximum = hi;
+                        DataCntrlsChart.ChartAreas[0].AxisY2.Minimum = lo;
+                        DataCntrlsChart.ChartAreas[0].AxisY2.Maximum = hi;
                         DataCntrlsChart.ChartAreas[0].AxisY.LabelStyle.Format = ChrtLabelFormat(lo, hi);
                         if (tabTopLevel.SelectedIndex == 11)
                         {

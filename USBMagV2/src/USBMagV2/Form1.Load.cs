@@ -15,7 +15,7 @@ namespace USBMagV2
             // the form still loads.
             try
             {
-                strProdName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name.ToString();
+                strProdName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
                 strProdVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
             catch
