@@ -261,8 +261,7 @@ namespace USBMagV2
             {
                 try
                 {
-                    string text = System.IO.File.ReadAllText(myopen.FileName);
-                    txtCLMessage.Text = text;
+                    txtCLMessage.Text = System.IO.File.ReadAllText(myopen.FileName);
                     myopen.Dispose();
                 }
                 catch (Exception ex)
@@ -276,7 +275,7 @@ namespace USBMagV2
         {
             int index, lineount;
             System.IO.Ports.SerialPort PC;
-            int delay = 1000;
+            int delay;
             lineount = txtCLMessage.Lines.Length;
             if (lineount > 1)
             {

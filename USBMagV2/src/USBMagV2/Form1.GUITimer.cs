@@ -85,7 +85,7 @@ namespace USBMagV2
                             // the first sample, in the same units as the times.
                             tmin = (float)Probe1Times[j] - (float)Probe1Times[0];
                             tmax = (float)Probe1Times[N - 1] - (float)Probe1Times[0];
-                            float xnow = 0;
+                            float xnow;
                             // -1 lets a first sample at dx = 0 pass the dx > xnow test when the
                             // series is empty.
                             if (DataCntrlsChart.Series[0].Points.Count == 0) { xnow = -1; }
@@ -235,7 +235,6 @@ namespace USBMagV2
                                 }
                                 // Only probe-2 samples later than the last plotted point in series
                                 // 3 are appended.
-                                xnow = 0;
                                 if (DataCntrlsChart.Series[3].Points.Count == 0) { xnow = -1; }
                                 else { xnow = (float)DataCntrlsChart.Series[3].Points.Last().XValue; }
                                 if (Probe2FieldY.Count > 0)
