@@ -255,7 +255,7 @@ namespace USBMagV2
         public int GetADCBits(System.IO.Ports.SerialPort PC)
         {
             string strFromProbe = "";
-            int iTriesLeft = 0;
+            int iTries = 0;
             int iADCBits;
             PC.WriteLine("PE");
             Waitms(250);
@@ -270,13 +270,13 @@ namespace USBMagV2
             {
                 SP2Buf = "";
             }
-            while (strFromProbe == "" && iTriesLeft < 20)
+            while (strFromProbe == "" && iTries < 20)
             {
                 PC.WriteLine("PC");
                 Waitms(250);
                 strFromProbe = ReadCOMAsync(PC);
                 strFromProbe = getBetween(strFromProbe, "ADC Bits:  ", "\r");
-                iTriesLeft++;
+                iTries++;
             }
             iADCBits = int.Parse(strFromProbe);
             Waitms(250);
@@ -288,9 +288,9 @@ namespace USBMagV2
         /// </summary>
         public int GetADCSamples(System.IO.Ports.SerialPort PC)
         {
-            int iADCBits = 0;
+            int iADCSamples = 0;
             string strFromProbe = "";
-            int iTriesLeft = 0;
+            int iTries = 0;
             PC.WriteLine("PE");
             Waitms(250);
             if (PC == SerialPort1)
@@ -301,21 +301,21 @@ namespace USBMagV2
             {
                 SP2Buf = "";
             }
-            while (strFromProbe == "" && iTriesLeft < 20)
+            while (strFromProbe == "" && iTries < 20)
             {
                 PC.WriteLine("PC");
                 Waitms(250);
                 strFromProbe = ReadCOMAsync(PC);
                 strFromProbe = getBetween(strFromProbe, "ADC samples:  ", "\r");
-                iTriesLeft++;
+                iTries++;
             }
             try
             {
-                iADCBits = int.Parse(strFromProbe);
+                iADCSamples = int.Parse(strFromProbe);
             }
             catch { }
             Waitms(250);
-            return iADCBits; 
+            return iADCSamples; 
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace USBMagV2
         {
             float fOffset = 0;
             string strFromProbe = "";
-            int iTriesLeft = 0;
+            int iTries = 0;
             float[] values1;
             try
             {
@@ -341,13 +341,13 @@ namespace USBMagV2
                 {
                     SP2Buf = "";
                 }
-                while (strFromProbe == "" && iTriesLeft < 20)
+                while (strFromProbe == "" && iTries < 20)
                 {
                     PC.WriteLine("PC");
                     Waitms(250);
                     strFromProbe = ReadCOMAsync(PC);
                     strFromProbe = getBetween(strFromProbe, "Voff:  ", "\r");
-                    iTriesLeft++;
+                    iTries++;
                 }
                 try
                 {
@@ -389,7 +389,7 @@ namespace USBMagV2
         {
             float fSensitivity = 0;
             string strFromProbe = "";
-            int iTriesLeft = 0;
+            int iTries = 0;
             float[] values1;
             try
             {
@@ -403,13 +403,13 @@ namespace USBMagV2
                 {
                     SP2Buf = "";
                 }
-                while (strFromProbe == "" && iTriesLeft < 20)
+                while (strFromProbe == "" && iTries < 20)
                 {
                     PC.WriteLine("PC");
                     Waitms(250);
                     strFromProbe = ReadCOMAsync(PC);
                     strFromProbe = getBetween(strFromProbe, "mV/Vref/Oe:  ", "\r");
-                    iTriesLeft++;
+                    iTries++;
                 }
                 try
                 {
@@ -450,7 +450,7 @@ namespace USBMagV2
         {
             float fSensitivity = 0;
             string strFromProbe = "";
-            int iTriesLeft = 0;
+            int iTries = 0;
             try
             {
                 PC.WriteLine("PE");
@@ -463,13 +463,13 @@ namespace USBMagV2
                 {
                     SP2Buf = "";
                 }
-                while (strFromProbe == "" && iTriesLeft < 20)
+                while (strFromProbe == "" && iTries < 20)
                 {
                     PC.WriteLine("SR");
                     Waitms(250);
                     strFromProbe = ReadCOMAsync(PC);
                     strFromProbe = getBetween(strFromProbe, "mV/V/Oe:  ", "\r");
-                    iTriesLeft++;
+                    iTries++;
                 }
                 try
                 {
@@ -495,7 +495,7 @@ namespace USBMagV2
         {
             float fmOffset = 0;
             string strFromProbe = "";
-            int iTriesLeft = 0;
+            int iTries = 0;
             try
             {
                 PC.WriteLine("PE");
@@ -508,13 +508,13 @@ namespace USBMagV2
                 {
                     SP2Buf = "";
                 }
-                while (strFromProbe == "" && iTriesLeft < 20)
+                while (strFromProbe == "" && iTries < 20)
                 {
                     PC.WriteLine("OR");
                     Waitms(250);
                     strFromProbe = ReadCOMAsync(PC);
                     strFromProbe = getBetween(strFromProbe, "EEPROM: ", "\r");
-                    iTriesLeft++;
+                    iTries++;
                 }
                 try
                 {
