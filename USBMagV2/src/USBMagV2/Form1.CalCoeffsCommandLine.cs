@@ -273,11 +273,11 @@ namespace USBMagV2
 
         private void btnCLSend_Click(object sender, EventArgs e)
         {
-            int index, lineount;
+            int index, linecount;
             System.IO.Ports.SerialPort PC;
             int delay;
-            lineount = txtCLMessage.Lines.Length;
-            if (lineount > 1)
+            linecount = txtCLMessage.Lines.Length;
+            if (linecount > 1)
             {
                 delay = 1000;
             }
@@ -301,7 +301,7 @@ namespace USBMagV2
             {
                 if (PC.IsOpen)
                 {
-                    for (index = 0; index < lineount; index++)
+                    for (index = 0; index < linecount; index++)
                     {
                         PC.WriteLine(txtCLMessage.Lines[index]);
                         Waitms(delay);
