@@ -327,7 +327,7 @@ namespace USBMagV2
             }
             if (true)
             {
-                float maxval = 0;
+                float curval = 0;
                 float scaleMax = 0;
                 if (tabTopLevel.SelectedIndex == 2 || tabTopLevel.SelectedIndex == 11)
                 {
@@ -431,43 +431,43 @@ namespace USBMagV2
                             chChartOnly.ChartAreas[0].AxisY.LabelStyle.Format = DataCntrlsChart.ChartAreas[0].AxisY.LabelStyle.Format;
                         }
                     }
-                    maxval = 0;
+                    curval = 0;
                     // Probe selector index 2 chooses probe 2, and any other index chooses probe 1.
                     // Components 0 to 2 are the latest X, Y or Z. Components 3 and 4 are the
-                    // magnitude sqrt(x² + y² + z²), so (3, 4, 0) gives 5. Despite its name, maxval
-                    // holds the current reading.
+                    // magnitude sqrt(x² + y² + z²), so (3, 4, 0) gives 5. curval holds the
+                    // current reading.
                     if (cboDataCntrlsSelProbe.SelectedIndex != 2)
                     {
                         switch (cboDataCntrlsSelComp.SelectedIndex)
                         {
                             case 0:
                             default:
-                                if (Probe1FieldX.Count > 0) { maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1]; }
+                                if (Probe1FieldX.Count > 0) { curval = (float)Probe1FieldX[Probe1FieldX.Count - 1]; }
                                 break;
                             case 1:
-                                if (Probe1FieldY.Count > 0) { maxval = (float)Probe1FieldY[Probe1FieldY.Count - 1]; }
+                                if (Probe1FieldY.Count > 0) { curval = (float)Probe1FieldY[Probe1FieldY.Count - 1]; }
                                 break;
                             case 2:
-                                if (Probe1FieldZ.Count > 0) { maxval = (float)Probe1FieldZ[Probe1FieldZ.Count - 1]; }
+                                if (Probe1FieldZ.Count > 0) { curval = (float)Probe1FieldZ[Probe1FieldZ.Count - 1]; }
                                 break;
                             case 3:
                                 // The magnitude needs all three lists to be non-empty. Otherwise
-                                // maxval stays 0.
+                                // curval stays 0.
                                 if (Probe1FieldX.Count > 0 && Probe1FieldY.Count > 0 && Probe1FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
-                                    maxval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
-                                    maxval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
+                                    curval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
+                                    curval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                             case 4:
                                 if (Probe1FieldX.Count > 0 && Probe1FieldY.Count > 0 && Probe1FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
-                                    maxval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
-                                    maxval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
+                                    curval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
+                                    curval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                         }
@@ -479,37 +479,37 @@ namespace USBMagV2
                         {
                             case 0:
                             default:
-                                if (Probe2FieldX.Count > 0) { maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1]; }
+                                if (Probe2FieldX.Count > 0) { curval = (float)Probe2FieldX[Probe2FieldX.Count - 1]; }
                                 break;
                             case 1:
-                                if (Probe2FieldY.Count > 0) { maxval = (float)Probe2FieldY[Probe2FieldY.Count - 1]; }
+                                if (Probe2FieldY.Count > 0) { curval = (float)Probe2FieldY[Probe2FieldY.Count - 1]; }
                                 break;
                             case 2:
-                                if (Probe2FieldZ.Count > 0) { maxval = (float)Probe2FieldZ[Probe2FieldZ.Count - 1]; }
+                                if (Probe2FieldZ.Count > 0) { curval = (float)Probe2FieldZ[Probe2FieldZ.Count - 1]; }
                                 break;
                             case 3:
                                 if (Probe2FieldX.Count > 0 && Probe2FieldY.Count > 0 && Probe2FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
-                                    maxval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
-                                    maxval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
+                                    curval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
+                                    curval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                             case 4:
                                 if (Probe2FieldX.Count > 0 && Probe2FieldY.Count > 0 && Probe2FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
-                                    maxval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
-                                    maxval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
+                                    curval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
+                                    curval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                         }
                     }
                     // The gauge is drawn before ScaleMax and ScaleMin are set below, so a range
                     // change shows on the next tick.
-                    DataCntrlsGauge.Value = maxval;
+                    DataCntrlsGauge.Value = curval;
                     DataCntrlsGauge.DrawGauge();
                     pbDataCntrlsGauge.Image = DataCntrlsGauge.bmp;
                     // The range index sets the full scale, and index 0 uses GUIProbe.MeterRng.
@@ -603,21 +603,21 @@ namespace USBMagV2
                         {
                             case 0:
                             default:
-                                if (Probe1FieldX.Count > 0) { maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1]; }
+                                if (Probe1FieldX.Count > 0) { curval = (float)Probe1FieldX[Probe1FieldX.Count - 1]; }
                                 break;
                             case 1:
-                                if (Probe1FieldY.Count > 0) { maxval = (float)Probe1FieldY[Probe1FieldY.Count - 1]; }
+                                if (Probe1FieldY.Count > 0) { curval = (float)Probe1FieldY[Probe1FieldY.Count - 1]; }
                                 break;
                             case 2:
-                                if (Probe1FieldZ.Count > 0) { maxval = (float)Probe1FieldZ[Probe1FieldZ.Count - 1]; }
+                                if (Probe1FieldZ.Count > 0) { curval = (float)Probe1FieldZ[Probe1FieldZ.Count - 1]; }
                                 break;
                             case 3:
                                 if (Probe1FieldX.Count > 0 && Probe1FieldY.Count > 0 && Probe1FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
-                                    maxval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
-                                    maxval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
+                                    curval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
+                                    curval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                         }
@@ -628,28 +628,28 @@ namespace USBMagV2
                         {
                             case 0:
                             default:
-                                if (Probe2FieldX.Count > 0) { maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1]; }
+                                if (Probe2FieldX.Count > 0) { curval = (float)Probe2FieldX[Probe2FieldX.Count - 1]; }
                                 break;
                             case 1:
-                                if (Probe2FieldY.Count > 0) { maxval = (float)Probe2FieldY[Probe2FieldY.Count - 1]; }
+                                if (Probe2FieldY.Count > 0) { curval = (float)Probe2FieldY[Probe2FieldY.Count - 1]; }
                                 break;
                             case 2:
-                                if (Probe2FieldZ.Count > 0) { maxval = (float)Probe2FieldZ[Probe2FieldZ.Count - 1]; }
+                                if (Probe2FieldZ.Count > 0) { curval = (float)Probe2FieldZ[Probe2FieldZ.Count - 1]; }
                                 break;
                             case 3:
                                 if (Probe2FieldX.Count > 0 && Probe2FieldY.Count > 0 && Probe2FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
-                                    maxval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
-                                    maxval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
+                                    curval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
+                                    curval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                         }
                     }
                     // As with the data-controls gauge, the scale assigned after DrawGauge takes
                     // effect on the next tick.
-                    AnalogGauge1.Value = maxval;
+                    AnalogGauge1.Value = curval;
                     AnalogGauge1.DrawGauge();
                     pbAnalogGauge1.Image = AnalogGauge1.bmp;
                     AnalogGauge1.ScaleMax = scaleMax;
@@ -669,7 +669,7 @@ namespace USBMagV2
                     }
                     AnG1DigMeter.txtTopLeft = cbAG1Probe.Text;
                     AnG1DigMeter.txtTopRight = cbAG1Axis.Text;
-                    AnG1DigMeter.txtCnter = Number5Digits(maxval);
+                    AnG1DigMeter.txtCnter = Number5Digits(curval);
                     if (bLPF) { AnG1DigMeter.txtBotRight = "LPF On"; }
                     else { AnG1DigMeter.txtBotRight = "LPF Off"; }
                     AnG1DigMeter.Draw();
@@ -698,7 +698,7 @@ namespace USBMagV2
                     else
                     { DataCntrlMeter.txtTopCntr = "";
                     // Single components and magnitudes show one centred value.
-                    DataCntrlMeter.txtCnter = Number5Digits(maxval); DataCntrlMeter.txtBotCntr = "";
+                    DataCntrlMeter.txtCnter = Number5Digits(curval); DataCntrlMeter.txtBotCntr = "";
                     }
                     DataCntrlMeter.txtTopLeft = cboDataCntrlsSelProbe.Text; DataCntrlMeter.txtTopRight = cboDataCntrlsSelComp.Text;
                     if (bLPF) { DataCntrlMeter.txtBotRight = "LPF On"; }
@@ -706,7 +706,7 @@ namespace USBMagV2
                     DataCntrlMeter.Draw();
                     pbDataCntrlsDigMeter.Image = DataCntrlMeter.bmp;
                 }
-                // Digital meter tab. Axis 4 falls through to X for maxval, and that value is what
+                // Digital meter tab. Axis 4 falls through to X for curval, and that value is what
                 // the statistics below accumulate.
                 if (tabTopLevel.SelectedIndex == 17)
                 {
@@ -717,21 +717,21 @@ namespace USBMagV2
                             case 0:
                             case 4:
                             default:
-                                if (Probe1FieldX.Count > 0) { maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1]; }
+                                if (Probe1FieldX.Count > 0) { curval = (float)Probe1FieldX[Probe1FieldX.Count - 1]; }
                                 break;
                             case 1:
-                                if (Probe1FieldY.Count > 0) { maxval = (float)Probe1FieldY[Probe1FieldY.Count - 1]; }
+                                if (Probe1FieldY.Count > 0) { curval = (float)Probe1FieldY[Probe1FieldY.Count - 1]; }
                                 break;
                             case 2:
-                                if (Probe1FieldZ.Count > 0) { maxval = (float)Probe1FieldZ[Probe1FieldZ.Count - 1]; }
+                                if (Probe1FieldZ.Count > 0) { curval = (float)Probe1FieldZ[Probe1FieldZ.Count - 1]; }
                                 break;
                             case 3:
                                 if (Probe1FieldX.Count > 0 && Probe1FieldY.Count > 0 && Probe1FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
-                                    maxval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
-                                    maxval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe1FieldX[Probe1FieldX.Count - 1] * (float)Probe1FieldX[Probe1FieldX.Count - 1];
+                                    curval += (float)Probe1FieldY[Probe1FieldY.Count - 1] * (float)Probe1FieldY[Probe1FieldY.Count - 1];
+                                    curval += (float)Probe1FieldZ[Probe1FieldZ.Count - 1] * (float)Probe1FieldZ[Probe1FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                         }
@@ -743,21 +743,21 @@ namespace USBMagV2
                             case 0:
                             case 4:
                             default:
-                                if (Probe2FieldX.Count > 0) { maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1]; }
+                                if (Probe2FieldX.Count > 0) { curval = (float)Probe2FieldX[Probe2FieldX.Count - 1]; }
                                 break;
                             case 1:
-                                if (Probe2FieldY.Count > 0) { maxval = (float)Probe2FieldY[Probe2FieldY.Count - 1]; }
+                                if (Probe2FieldY.Count > 0) { curval = (float)Probe2FieldY[Probe2FieldY.Count - 1]; }
                                 break;
                             case 2:
-                                if (Probe2FieldZ.Count > 0) { maxval = (float)Probe2FieldZ[Probe2FieldZ.Count - 1]; }
+                                if (Probe2FieldZ.Count > 0) { curval = (float)Probe2FieldZ[Probe2FieldZ.Count - 1]; }
                                 break;
                             case 3:
                                 if (Probe2FieldX.Count > 0 && Probe2FieldY.Count > 0 && Probe2FieldZ.Count > 0)
                                 {
-                                    maxval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
-                                    maxval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
-                                    maxval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
-                                    maxval = (float)Math.Sqrt(maxval);
+                                    curval = (float)Probe2FieldX[Probe2FieldX.Count - 1] * (float)Probe2FieldX[Probe2FieldX.Count - 1];
+                                    curval += (float)Probe2FieldY[Probe2FieldY.Count - 1] * (float)Probe2FieldY[Probe2FieldY.Count - 1];
+                                    curval += (float)Probe2FieldZ[Probe2FieldZ.Count - 1] * (float)Probe2FieldZ[Probe2FieldZ.Count - 1];
+                                    curval = (float)Math.Sqrt(curval);
                                 }
                                 break;
                         }
@@ -766,7 +766,7 @@ namespace USBMagV2
                     if (cbDigMeter1Axis.SelectedIndex != 4)
                     {
                         DigMeter1.txtTopCntr = "";
-                        DigMeter1.txtCnter = Number5Digits(maxval);
+                        DigMeter1.txtCnter = Number5Digits(curval);
                         DigMeter1.txtBotCntr = "";
                     }
                     else
@@ -794,15 +794,15 @@ namespace USBMagV2
                         {
                             // Min and max only ever widen the range while stats run. They depend
                             // on the values DM1Min and DM1Max hold when accumulation starts.
-                            if (DM1Max < maxval) { DM1Max = maxval; }
-                            if (DM1Min > maxval) { DM1Min = maxval; }
+                            if (DM1Max < curval) { DM1Max = curval; }
+                            if (DM1Min > curval) { DM1Min = curval; }
                             DMCount++;
                             // Running RMS: RMS² × (n−1) rebuilds the sum of squares, the new
                             // sample's square is added, and the total is divided by n. If RMS is 2
                             // after one sample and the next sample is 4: (4 + 16) / 2 = 10, so RMS
                             // ≈ 3.162. When DMCount reaches 1 the old value is multiplied by zero,
                             // so its starting value does not matter.
-                            RMS = DM1RMS; RMS = RMS * RMS * (DMCount - 1); RMS = RMS + maxval * maxval; RMS /= DMCount;
+                            RMS = DM1RMS; RMS = RMS * RMS * (DMCount - 1); RMS = RMS + curval * curval; RMS /= DMCount;
                             DM1RMS = (float)Math.Sqrt(RMS);
                             // Ave must keep the mean from before this sample, because the
                             // deviation update below needs both the old and the new mean.
@@ -810,13 +810,13 @@ namespace USBMagV2
                             // Incremental mean: avg × (n−1)/n + x/n. If avg is 2 at n = 1 and x =
                             // 4, the result is 2 × 1/2 + 4/2 = 3. As with RMS and deviation, the
                             // old value is ignored when DMCount is 1.
-                            DM1Avg = DM1Avg * (DMCount - 1) / DMCount + maxval / DMCount;
+                            DM1Avg = DM1Avg * (DMCount - 1) / DMCount + curval / DMCount;
                             // Incremental population deviation: StDev² × (n−1) rebuilds the sum of
                             // squared deviations, which grows by (x − new mean)(x − old mean), and
                             // the result is divided by n. For samples 2 then 4: mean 2 → 3, the
                             // sum becomes 0 + (4−3)(4−2) = 2, and the deviation is sqrt(2/2) = 1.
                             RMS = DM1StDev * DM1StDev * (DMCount - 1);
-                            RMS = RMS + (maxval - DM1Avg) * (maxval - Ave);
+                            RMS = RMS + (curval - DM1Avg) * (curval - Ave);
                             DM1StDev = (float)Math.Sqrt(RMS / DMCount);
                             // Elapsed time runs from DM1Time0 to the latest sample of the selected
                             // probe. Index 2 uses probe 2, and every other index uses probe 1.
