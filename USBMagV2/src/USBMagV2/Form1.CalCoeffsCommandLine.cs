@@ -155,7 +155,7 @@ namespace USBMagV2
                 if (txtSenCalA0.Text.Contains("ind out of rng")) {
                     txtSenCalLinValidLED.BackColor = System.Drawing.Color.DarkRed;
                 }
-                // Ends with RE, as the Get... readers in MainForm.cs do after their PE.
+                // Ends with RE, as the Get... readers in Form1.Digitizer.cs do after their PE.
                 PC.WriteLine("RE");
             }
             else
