@@ -17,7 +17,7 @@ namespace USBMagV2
             txtCalReadBuffer.Text = "";
 
             float fCalSlope = 0;
-            String strSerialSendError = "";
+            String strSerialSendError;
             System.IO.Ports.SerialPort PC;
 
             // Only index 2 selects port 2. Every other index, 1 included, falls back to port 1.
@@ -113,7 +113,6 @@ namespace USBMagV2
             fv12 = Math.Max(1.05f * value, 0.95f * value);
             fv11 = Math.Min(1.05f * value, 0.95f * value);
 
-            strTxSensor = value.ToString();
             strRxSensor = "RF " + addr.ToString();
             strRxwd = "WF " + addr.ToString() + " " + value.ToString();
             // check the board
@@ -189,7 +188,7 @@ namespace USBMagV2
             txtCalReadBuffer.Text = "";
 
             float fCalSlope = 0;
-            String strSerialSendError = "";
+            String strSerialSendError;
             int iCalSlopeSelect, iCalOffsetSelect;
             System.IO.Ports.SerialPort PC;
 
@@ -315,8 +314,8 @@ namespace USBMagV2
         {
             btnCalPolarity.BackColor = Color.Yellow;
             System.IO.Ports.SerialPort PC;
-            String serialError = "";
-            int iCompSelect = 2;
+            String serialError;
+            int iCompSelect;
             float SensitivityVal = 0;
 
             CalTimer.Stop();

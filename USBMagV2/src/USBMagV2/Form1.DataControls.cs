@@ -739,7 +739,7 @@ namespace USBMagV2
 
 		private string SelProbeString(int probeType, string str1Axis, string str3Axis)
 		{
-			string result = "";
+			string result;
 			// Only type 3 selects the 3-axis string. Any other value gets the 1-axis one.
 			if (probeType == 3)
 			{

@@ -14,7 +14,7 @@ namespace USBMagV2
         // Format a number with decimals chosen by its magnitude
         private string Number5Digits(float num)
         {
-            string outStr = "";
+            string outStr;
             // The int cast truncates toward zero. 12.3 gives 1 and F4 ("12.3000"), and 1234.5
             // gives 3 and F2 ("1234.50"). Anything under 10, and anything of 1e10 or more, ends up
             // with F5.
