@@ -407,7 +407,6 @@ namespace USBMagV2
                     if (endLoc < 0) { temp = SP1Buf.Substring(startLoc); }
                     else if (endLoc < SP1Buf.Length) { temp = SP1Buf.Substring(endLoc + 1); }
                     else { temp = SP1Buf; }
-                    SP1Buf = "";
                     SP1Buf = temp;
                 }
 
@@ -664,7 +663,6 @@ namespace USBMagV2
                         if (endLoc < 0) { temp = SP2Buf.Substring(startLoc); }
                         else if (endLoc < SP2Buf.Length) { temp = SP2Buf.Substring(endLoc + 1); }
                         else { temp = SP2Buf; }
-                        SP2Buf = "";
                         SP2Buf = temp;
                     }
 
@@ -853,8 +851,8 @@ namespace USBMagV2
                 }
                 // If the first 'R' comes after the '\r', the buffer restarts at that 'R'.
                 // Otherwise everything up to the '\r' is removed.
-                if (startLoc > endLoc) { temp = SP1Buf.Substring(startLoc); SP1Buf = ""; SP1Buf = temp; }
-                else { temp = SP1Buf.Substring(endLoc+1); SP1Buf = "";  SP1Buf = temp; }
+                if (startLoc > endLoc) { temp = SP1Buf.Substring(startLoc); SP1Buf = temp; }
+                else { temp = SP1Buf.Substring(endLoc+1); SP1Buf = temp; }
             }
             // A leftover partial line is kept only if it already shows "RV", and anything else is
             // dropped.
@@ -898,8 +896,8 @@ namespace USBMagV2
                     }                
                     
                 }
-                if (startLoc > endLoc) { temp = SP2Buf.Substring(startLoc); SP2Buf = ""; SP2Buf = temp; }
-                else { temp = SP2Buf.Substring(endLoc+1); SP2Buf = ""; SP2Buf = temp; }
+                if (startLoc > endLoc) { temp = SP2Buf.Substring(startLoc); SP2Buf = temp; }
+                else { temp = SP2Buf.Substring(endLoc+1); SP2Buf = temp; }
             }
 
             if (!SP2Buf.Contains("RV"))
