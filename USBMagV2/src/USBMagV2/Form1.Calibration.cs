@@ -374,8 +374,7 @@ namespace USBMagV2
                 // Write to EEPROM in cal mode
                 try
                 {
-                    string tmpCal = (1000 / SensitivityVal).ToString();
-                    if (WriteVerifyFltEEPROM(PC, iCompSelect, tmpCal) == true)
+                    if (WriteVerifyFltEEPROM(PC, iCompSelect, (1000 / SensitivityVal).ToString()) == true)
                     {
                         btnCalPolarity.BackColor = Color.LightGreen;
                     }

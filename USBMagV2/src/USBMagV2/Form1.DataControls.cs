@@ -684,8 +684,7 @@ namespace USBMagV2
 			{
 				// float.Parse follows the current culture. On failure the box turns pink and
 				// MeterRng keeps its previous value. The range combo is reset either way.
-				float range = float.Parse(txtAnGaugeForceRange.Text);
-				GUIProbe.MeterRng = range;
+				GUIProbe.MeterRng = float.Parse(txtAnGaugeForceRange.Text);
 			}
 			catch
 			{
