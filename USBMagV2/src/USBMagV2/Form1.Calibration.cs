@@ -102,19 +102,19 @@ namespace USBMagV2
             GUITimer.Stop();
             bool bRead = false;
             float fTemp;
-            string strTxSensor;
-            string strRxSensor;
-            string strRxwd;
+            string strReply;
+            string strReadCmd;
+            string strWriteCmd;
             int iTries = 0;
             int ilc = 0;         // loop counter
-            float fv11, fv12;
+            float fLowBound, fHighBound;
             // The bounds keep the sign of value, so a read-back with the opposite sign fails. With
             // value 0 both bounds are 0, and only a read-back of 0 passes.
-            fv12 = Math.Max(1.05f * value, 0.95f * value);
-            fv11 = Math.Min(1.05f * value, 0.95f * value);
+            fHighBound = Math.Max(1.05f * value, 0.95f * value);
+            fLowBound = Math.Min(1.05f * value, 0.95f * value);
 
-            strRxSensor = "RF " + addr.ToString();
-            strRxwd = "WF " + addr.ToString() + " " + value.ToString();
+            strReadCmd = "RF " + addr.ToString();
+            strWriteCmd = "WF " + addr.ToString() + " " + value.ToString();
             // check the board
             if (SP.IsOpen == true)
             {
@@ -122,22 +122,22 @@ namespace USBMagV2
                 Waitms(200);
                 SP.WriteLine("PE");
                 Waitms(200);
-                SP.WriteLine(strRxSensor);
+                SP.WriteLine(strReadCmd);
                 Waitms(1000);
-                strTxSensor = "";
+                strReply = "";
                 ilc = 0;
                 // Polls until at least 4 characters arrive or 10 polls pass. The reply is then cut
                 // between "]: " and the next carriage return.
-                while (strTxSensor.Length < 4 && ilc < 10)
+                while (strReply.Length < 4 && ilc < 10)
                 {
                     Waitms(10);
-                    strTxSensor = strTxSensor + ReadCOMAsync(SP);
+                    strReply = strReply + ReadCOMAsync(SP);
                     ilc++;
                 }
-                strTxSensor = getBetween(strTxSensor + ReadCOMAsync(SP), "]: ", "\r");
+                strReply = getBetween(strReply + ReadCOMAsync(SP), "]: ", "\r");
                 try
                 {
-                    fTemp = float.Parse(strTxSensor);
+                    fTemp = float.Parse(strReply);
                 }
                 catch
                 {
@@ -145,25 +145,25 @@ namespace USBMagV2
                     // forces a write.
                     fTemp = float.NaN;
                 }
-                while (!(fTemp >= fv11 && fTemp <= fv12) && iTries < 100)
+                while (!(fTemp >= fLowBound && fTemp <= fHighBound) && iTries < 100)
                 {
-                    SP.WriteLine(strRxwd);
+                    SP.WriteLine(strWriteCmd);
                     Waitms(500);
                     // The explicit "\r\n" comes on top of the terminator WriteLine appends itself.
-                    SP.WriteLine(strRxSensor+"\r\n");
+                    SP.WriteLine(strReadCmd+"\r\n");
                     Waitms(100);
-                    strTxSensor = "";
+                    strReply = "";
                     ilc = 0;
-                    while (strTxSensor.Length < 4 && ilc < 10)
+                    while (strReply.Length < 4 && ilc < 10)
                     {
-                        strTxSensor = strTxSensor + ReadCOMAsync(SP);
+                        strReply = strReply + ReadCOMAsync(SP);
                         ilc++;
                         Waitms(10);
                     }
-                    strTxSensor = getBetween(strTxSensor, "]: ", "\r");
+                    strReply = getBetween(strReply, "]: ", "\r");
                     try
                     {
-                        fTemp = float.Parse(strTxSensor);
+                        fTemp = float.Parse(strReply);
                     }
                     catch
                     {
@@ -173,7 +173,7 @@ namespace USBMagV2
                 }
                 // Evaluated after the loop, so running out of 100 tries without a match returns
                 // false.
-                if (fTemp >= fv11 && fTemp <= fv12) bRead = true;
+                if (fTemp >= fLowBound && fTemp <= fHighBound) bRead = true;
             }
             ParseDataTimer.Start();
             GUITimer.Start();
@@ -315,7 +315,7 @@ namespace USBMagV2
             btnCalPolarity.BackColor = Color.Yellow;
             System.IO.Ports.SerialPort PC;
             String serialError;
-            int iCompSelect;
+            int iSensitivityAddr;
             float SensitivityVal = 0;
 
             CalTimer.Stop();
@@ -339,16 +339,16 @@ namespace USBMagV2
             switch (cboCalSelComp.SelectedIndex)
             {
                 case 0:
-                    iCompSelect = 2;
+                    iSensitivityAddr = 2;
                     break;
                 case 1:
-                    iCompSelect = 32;
+                    iSensitivityAddr = 32;
                     break;
                 case 2:
-                    iCompSelect = 42;
+                    iSensitivityAddr = 42;
                     break;
                 default:
-                    iCompSelect = 2;
+                    iSensitivityAddr = 2;
                     break;
             }
             if (PC.IsOpen == true)
@@ -358,7 +358,7 @@ namespace USBMagV2
                 // Read EEPROM in cal mode
                 try
                 {
-                    txtCalSlope.Text = GetSenFromMem(PC, iCompSelect);
+                    txtCalSlope.Text = GetSenFromMem(PC, iSensitivityAddr);
                     SensitivityVal = float.Parse(txtCalSlope.Text);
                     txtCalReadBuffer.Text = "Old Cal:  " + txtCalSlope.Text;
                     SensitivityVal = -SensitivityVal;
@@ -374,7 +374,7 @@ namespace USBMagV2
                 // Write to EEPROM in cal mode
                 try
                 {
-                    if (WriteVerifyFltEEPROM(PC, iCompSelect, (1000 / SensitivityVal).ToString()) == true)
+                    if (WriteVerifyFltEEPROM(PC, iSensitivityAddr, (1000 / SensitivityVal).ToString()) == true)
                     {
                         btnCalPolarity.BackColor = Color.LightGreen;
                     }
