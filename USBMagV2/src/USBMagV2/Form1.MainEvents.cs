@@ -329,7 +329,7 @@ namespace USBMagV2
                 }
                 catch (Exception error)
                 {
-                    MessageBox.Show(error.Message.ToString());
+                    MessageBox.Show(error.Message);
                 }
             }
             else // zh (Chinese) logo
@@ -341,7 +341,7 @@ namespace USBMagV2
                 }
                 catch (Exception error)
                 {
-                    MessageBox.Show(error.Message.ToString());
+                    MessageBox.Show(error.Message);
                 }
             }
 
