@@ -321,11 +321,10 @@ namespace USBMagV2
             {
                 try
                 {
-                    System.IO.Stream id = myAssembly.GetManifestResourceStream("USBMagV3.MELVARIA_EN_Trans.png");
                     // A stream that backs a Bitmap must stay open for as long as the bitmap is
                     // used, so it is not disposed here. A resource name that is not found yields a
                     // null stream, and the Bitmap constructor then throws into the catch.
-                    bmp = new Bitmap(id);
+                    bmp = new Bitmap(myAssembly.GetManifestResourceStream("USBMagV3.MELVARIA_EN_Trans.png"));
                 }
                 catch (Exception error)
                 {
@@ -336,8 +335,7 @@ namespace USBMagV2
             {
                 try
                 {
-                    System.IO.Stream id = myAssembly.GetManifestResourceStream("USBMagV3.MELVARIA-chinese-trans.png");
-                    bmp = new Bitmap(id);
+                    bmp = new Bitmap(myAssembly.GetManifestResourceStream("USBMagV3.MELVARIA-chinese-trans.png"));
                 }
                 catch (Exception error)
                 {
