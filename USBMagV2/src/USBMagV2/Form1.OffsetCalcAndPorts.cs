@@ -295,7 +295,7 @@ namespace USBMagV2 {
                 stDisp = stDisp + "thetaY = " + SetStrLen(fThetaY_u.ToString(), 7) + "  phiY = " + SetStrLen(fPhiY_u.ToString(), 7) + "\r\n";
                 stDisp = stDisp + "thetaZ = " + SetStrLen(fThetaZ_u.ToString(), 7) + "  phiZ = " + SetStrLen(fPhiZ_u.ToString(), 7) + "\r\n";
                 //Invert Matrix to obtain correction
-                float fDet = 0.0f;
+                float fDet;
                 // Rule of Sarrus expansion of the 3x3 determinant. The fourth term carries its
                 // minus as a unary sign.
                 fDet = Hf[0, 0] * Hf[1, 1] * Hf[2, 2]
@@ -545,7 +545,7 @@ namespace USBMagV2 {
             //optimize both secondary and primary port registry settings
             // Parameters changed in the registry do not update to the corresponding
             //UI (or SerialPort instance) until reselected in GUI.
-            int pi = 0;
+            int pi;
             int ij;
             bool blSkip = true;
             // Latency is in ms and buffer sizes are in bytes. The driver stores each buffer size
@@ -629,7 +629,7 @@ namespace USBMagV2 {
         /// </summary>
         public int GetPortData()
         {
-            int PortCount_temp = -1;
+            int PortCount_temp;
 
             RegistryKey FTDIDev = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Enum\FTDIBUS");
             PortVID = FTDIDev?.GetSubKeyNames() ?? new string[0];

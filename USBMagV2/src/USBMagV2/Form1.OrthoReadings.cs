@@ -46,7 +46,6 @@ namespace USBMagV2
                 SP1Buf = "";
 
 
-                string temp = "";
                 // The trim set has 161 entries: codes 0 to 32, which covers control characters and
                 // the space, followed by codes 0x80 to 0xFF.
                 char[] charsToTrim = new char[33 + 128];
@@ -65,11 +64,9 @@ namespace USBMagV2
 
                 // Only the end is trimmed, so "ABC12 \r\n" becomes "ABC12" while leading spaces
                 // and inner characters stay.
-                temp = txtInitSensorID.Text.TrimEnd(charsToTrim);
-
                 // A field turns green only when its write verifies. A failed write leaves the
                 // colour as it was.
-                if (true == WriteVerifySoftwareID(mySp, temp))
+                if (true == WriteVerifySoftwareID(mySp, txtInitSensorID.Text.TrimEnd(charsToTrim)))
                 {
                     txtInitSensorID.BackColor = System.Drawing.Color.LightGreen;
                 }
@@ -517,7 +514,6 @@ namespace USBMagV2
             int i;
             string sRes;
             float x = 0.0f, y = 0.0f, z = 0.0f;
-            sRes = "";
             float fCnt = (float)iCnt;
             // This first reading is read and discarded, which drains any stale input before
             // counting starts.
