@@ -18,7 +18,7 @@ namespace USBMagV2
             // one or none; with none, only nothing is written.
             if (bDataLog)
             {
-                int t1_index = 0;
+                int iSample = 0;
                 StringBuilder DataLogStrBuild = new StringBuilder();
                 ArrayList t1array = new ArrayList();
                 ArrayList B1xarray = new ArrayList();
@@ -34,12 +34,12 @@ namespace USBMagV2
                     // Otherwise time, X, Y and Z are copied row by row.
                     if (Probe1FieldY.Count < 1)
                     {
-                        for (t1_index = 0; t1_index < Probe1Times.Count; t1_index++)
+                        for (iSample = 0; iSample < Probe1Times.Count; iSample++)
                         {
                             try
                             {
-                                t1array.Add(Probe1Times[t1_index]);
-                                B1xarray.Add(Probe1FieldX[t1_index]);
+                                t1array.Add(Probe1Times[iSample]);
+                                B1xarray.Add(Probe1FieldX[iSample]);
                             }
                             catch
                             {
@@ -60,14 +60,14 @@ namespace USBMagV2
                     }
                     else
                     {
-                        for (t1_index = 0; t1_index < Probe1Times.Count; t1_index++)
+                        for (iSample = 0; iSample < Probe1Times.Count; iSample++)
                         {
                             try
                             {
-                                t1array.Add(Probe1Times[t1_index]);
-                                B1xarray.Add(Probe1FieldX[t1_index]);
-                                B1yarray.Add(Probe1FieldY[t1_index]);
-                                B1zarray.Add(Probe1FieldZ[t1_index]);
+                                t1array.Add(Probe1Times[iSample]);
+                                B1xarray.Add(Probe1FieldX[iSample]);
+                                B1yarray.Add(Probe1FieldY[iSample]);
+                                B1zarray.Add(Probe1FieldZ[iSample]);
                             }
                             catch
                             {
@@ -100,12 +100,12 @@ namespace USBMagV2
                 {
                     if (Probe2FieldY.Count < 1)
                     {
-                        for (t1_index = 0; t1_index < Probe2Times.Count; t1_index++)
+                        for (iSample = 0; iSample < Probe2Times.Count; iSample++)
                         {
                             try
                             {
-                                t2array.Add(Probe2Times[t1_index]);
-                                B2xarray.Add(Probe2FieldX[t1_index]);
+                                t2array.Add(Probe2Times[iSample]);
+                                B2xarray.Add(Probe2FieldX[iSample]);
                             }
                             catch
                             {
@@ -122,14 +122,14 @@ namespace USBMagV2
                     }
                     else
                     {
-                        for (t1_index = 0; t1_index < Probe2Times.Count; t1_index++)
+                        for (iSample = 0; iSample < Probe2Times.Count; iSample++)
                         {
                             try
                             {
-                                t2array.Add(Probe2Times[t1_index]);
-                                B2xarray.Add(Probe2FieldX[t1_index]);
-                                B2yarray.Add(Probe2FieldY[t1_index]);
-                                B2zarray.Add(Probe2FieldZ[t1_index]);
+                                t2array.Add(Probe2Times[iSample]);
+                                B2xarray.Add(Probe2FieldX[iSample]);
+                                B2yarray.Add(Probe2FieldY[iSample]);
+                                B2zarray.Add(Probe2FieldZ[iSample]);
                             }
                             catch
                             {
@@ -401,10 +401,10 @@ namespace USBMagV2
 
         private void btnDigitizerGetSampFreq_Click(object sender, EventArgs e)
         {
-            int t1Count;
+            int iSampleCount;
             int iSMPend;
             int iDIVcnt;
-            float iSMP;
+            float fSMP;
             string strDisplayText = string.Empty;
 
             int iStartOfArray = 0;
@@ -415,37 +415,37 @@ namespace USBMagV2
                 // More than 10 stored samples are needed before a rate is calculated.
                 if (Probe1Times.Count > 10)
                 {
-                    (t1Count) = Probe1Times.Count;
-                    if (int.TryParse(txtChartDataPts.Text, out iChartPts) && t1Count > iChartPts)
+                    (iSampleCount) = Probe1Times.Count;
+                    if (int.TryParse(txtChartDataPts.Text, out iChartPts) && iSampleCount > iChartPts)
                     {
                         // Each step uses the previous sample, so the start index is at least 1.
                         // When more samples than N exist, the start index is Count - N, which
                         // gives N steps. A point count that is no number takes every sample.
-                        iStartOfArray = t1Count - iChartPts;
+                        iStartOfArray = iSampleCount - iChartPts;
                     }
                     else { iStartOfArray = 1; }
                     // The sample rate is the inverse of the mean positive time step over the last
                     // N samples, where N is the chart point count. For example, a mean step of
                     // 0.01 gives 1 / 0.01 = 100.000.
-                    iSMP = 0; iDIVcnt = 0;
-                    for (iSMPend = iStartOfArray; iSMPend < (t1Count); iSMPend++)
+                    fSMP = 0; iDIVcnt = 0;
+                    for (iSMPend = iStartOfArray; iSMPend < (iSampleCount); iSMPend++)
                     {
                         // Zero or negative steps, such as repeated timestamps, are left out of
                         // both the sum and the count.
                         if ((float)Probe1Times[iSMPend] - (float)Probe1Times[iSMPend - 1] > 0)
                         {
-                            iSMP += (float)Probe1Times[iSMPend] - (float)Probe1Times[iSMPend - 1];
+                            fSMP += (float)Probe1Times[iSMPend] - (float)Probe1Times[iSMPend - 1];
                             iDIVcnt = iDIVcnt + 1;
                         }
                     }
                     // If no step was positive, this is float 0 / 0, which is NaN rather than an
                     // exception. NaN fails the > 0 test, so 0 is shown.
-                    iSMP = iSMP / iDIVcnt;
-                    if (iSMP > 0.0f)
-                    { iSMP = 1.0f / iSMP; }
-                    else { iSMP = 0.0f; }
+                    fSMP = fSMP / iDIVcnt;
+                    if (fSMP > 0.0f)
+                    { fSMP = 1.0f / fSMP; }
+                    else { fSMP = 0.0f; }
                     strDisplayText = strDisplayText + GetResourceString("P1_FS");
-                    strDisplayText = strDisplayText + " = " + iSMP.ToString("F3");
+                    strDisplayText = strDisplayText + " = " + fSMP.ToString("F3");
                     strDisplayText = strDisplayText + " " + GetResourceString("HZ") + "\r\n";
                 }
                 else
@@ -460,27 +460,27 @@ namespace USBMagV2
                 {
                     if (Probe2Times.Count > 10)
                     {
-                        (t1Count) = Probe2Times.Count;
-                        if (int.TryParse(txtChartDataPts.Text, out iChartPts) && t1Count > iChartPts)
+                        (iSampleCount) = Probe2Times.Count;
+                        if (int.TryParse(txtChartDataPts.Text, out iChartPts) && iSampleCount > iChartPts)
                         {
-                            iStartOfArray = t1Count - iChartPts;
+                            iStartOfArray = iSampleCount - iChartPts;
                         }
                         else { iStartOfArray = 1; }
-                        iSMP = 0; iDIVcnt = 0;
-                        for (iSMPend = iStartOfArray; iSMPend < (t1Count); iSMPend++)
+                        fSMP = 0; iDIVcnt = 0;
+                        for (iSMPend = iStartOfArray; iSMPend < (iSampleCount); iSMPend++)
                         {
                             if ((float)Probe2Times[iSMPend] - (float)Probe2Times[iSMPend - 1] > 0)
                             {
-                                iSMP += (float)Probe2Times[iSMPend] - (float)Probe2Times[iSMPend - 1];
+                                fSMP += (float)Probe2Times[iSMPend] - (float)Probe2Times[iSMPend - 1];
                                 iDIVcnt = iDIVcnt + 1;
                             }
                         }
-                        iSMP = iSMP / iDIVcnt;
-                        if (iSMP > 0.0f)
-                        { iSMP = 1.0f / iSMP; }
-                        else { iSMP = 0.0f; }
+                        fSMP = fSMP / iDIVcnt;
+                        if (fSMP > 0.0f)
+                        { fSMP = 1.0f / fSMP; }
+                        else { fSMP = 0.0f; }
                         strDisplayText = strDisplayText + GetResourceString("P2_FS");
-                        strDisplayText = strDisplayText + " = " + iSMP.ToString("F3");
+                        strDisplayText = strDisplayText + " = " + fSMP.ToString("F3");
                         strDisplayText = strDisplayText + " " + GetResourceString("HZ") + "\r\n";
                     }
                     else
