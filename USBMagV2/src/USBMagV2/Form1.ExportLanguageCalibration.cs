@@ -788,7 +788,7 @@ namespace USBMagV2
                 // A field text that fails to parse throws into the catch after the min and max
                 // boxes are already updated, so the offset and slope keep their previous values. A
                 // field of 0 does not throw, because float division gives Infinity.
-                fslope = (fmax - fmin) / float.Parse(txtCalField.Text.ToString()) * 500;
+                fslope = (fmax - fmin) / float.Parse(txtCalField.Text) * 500;
                 txtCalOffset.Text = foffset.ToString("F6");
                 txtCalSlope.Text = fslope.ToString("F6");
 
