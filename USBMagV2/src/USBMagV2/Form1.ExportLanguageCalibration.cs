@@ -143,14 +143,14 @@ namespace USBMagV2
             }
 
             // Find time series with longest time 
-            int Apnts = Atime.Count;
             int PntsMax = Atime.Count;
+            int Apnts = Atime.Count;
             int Bpnts = Btime.Count;
-            // Apnts ends as the larger of the two counts and sets how many rows are written.
-            // PntsMax stays the probe 1 count and Bpnts the probe 2 count. Example: 120 probe 1
+            // PntsMax ends as the larger of the two counts and sets how many rows are written.
+            // Apnts stays the probe 1 count and Bpnts the probe 2 count. Example: 120 probe 1
             // points and 300 probe 2 points give 300 rows, and rows 120 to 299 carry blanks for
             // probe 1.
-            if (Bpnts > PntsMax) { Apnts = Bpnts; }
+            if (Bpnts > Apnts) { PntsMax = Bpnts; }
 
             // Add header line with program name, version, time and date 
             string dateTime = DateTime.Now.ToString("_dd-MM-yyyy_HH:mm:ss");
@@ -163,14 +163,14 @@ namespace USBMagV2
             {
                 // Nothing is written, and no file is created, unless at least one probe has data.
                 // The three branches below are mutually exclusive on which probe has points.
-                if (Apnts > 0)
+                if (PntsMax > 0)
                 {
                     pbarFileExport.Visible = true;
-                    // The bar value runs from 0 to Apnts - 1, so it stays within Maximum.
-                    pbarFileExport.Maximum = Apnts;
+                    // The bar value runs from 0 to PntsMax - 1, so it stays within Maximum.
+                    pbarFileExport.Maximum = PntsMax;
                     pbarFileExport.Value = 0;
 
-                    if (PntsMax > 0 && Bpnts > 0)
+                    if (Apnts > 0 && Bpnts > 0)
                     {
                         // time series w/ more than 0 counts and encode header
                         try
@@ -180,7 +180,7 @@ namespace USBMagV2
                             DataString.Append(SelProbeString(Probe1.type, "t1,B1x", "t1,B1x,B1y,B1z"));
                             DataString.Append(SelProbeString(Probe2.type, ",t2,B2x\r\n", ",t2,B2x,B2y,B2z\r\n"));
 
-                            for (i = 0; i < Apnts; i++)
+                            for (i = 0; i < PntsMax; i++)
                             {
                                 pbarFileExport.Value = i;
                                 int iRowStart = DataString.Length;
@@ -188,7 +188,7 @@ namespace USBMagV2
                                 // Probe1
                                 try
                                 {
-                                    if (i < PntsMax)
+                                    if (i < Apnts)
                                     {
                                         // Times are written relative to the first sample of the
                                         // same probe, so each series starts at 0. The entries are
@@ -254,14 +254,14 @@ namespace USBMagV2
                         {
                             SetText("Error logging data" + "\r\n");
                         }
-                    } // if PntsMax & Bpnts > 0
+                    } // if Apnts & Bpnts > 0
 
                     // Only A data series exist -> save now
-                    if (PntsMax > 0 && Bpnts < 1)
+                    if (Apnts > 0 && Bpnts < 1)
                     {
                         DataString.Append(SelProbeString(Probe1.type, "t1,B1x\r\n", "t1,B1x,B1y,B1z\r\n"));
 
-                        for (i = 0; i < PntsMax; i++)
+                        for (i = 0; i < Apnts; i++)
                         {
                             pbarFileExport.Value = i;
                             int iRowStart = DataString.Length;
@@ -291,9 +291,9 @@ namespace USBMagV2
                             // Handle file in use, other files
                             SetText("Error writing datalog file" + "\r\n");
                         }
-                    } //PntsMax
+                    } //Apnts
 
-                    if (PntsMax < 1 && Bpnts > 0)
+                    if (Apnts < 1 && Bpnts > 0)
                     {
                         DataString.Append(SelProbeString(Probe2.type, "t2,B2x\r\n", "t2,B2x,B2y,B2z\r\n"));
                         for (i = 0; i < Bpnts; i++)
@@ -326,7 +326,7 @@ namespace USBMagV2
                             // Handle file in use, other files
                             SetText("Error writing datalog file" + "\r\n");
                         }
-                    }// PntsMax < 1 && Bpnts > 0   
+                    }// Apnts < 1 && Bpnts > 0   
                 } // A & B time series >= 1
             }// Export if ShowDialog() = Ok  File Dialog result
 
