@@ -212,7 +212,6 @@ namespace FindFTDIRegKeys
 
 
 
-            Count = -1;
             FTDIDev = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\Enum\\FTDIBUS");
             PortVID = FTDIDev?.GetSubKeyNames() ?? new string[0];
             FTDIDev?.Close();
