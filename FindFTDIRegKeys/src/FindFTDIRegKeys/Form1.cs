@@ -177,7 +177,7 @@ namespace FindFTDIRegKeys
                 // The loop increments i once more after the match before the flag stops it, so i -
                 // 1 is the matching index.
                 i = i - 1;
-                if (PortLatency[i] == 2)
+                if (PortLatency[i] == LT_Opt)
                 {
                     if (PortCD[i, 2] == 0)
                     {
