@@ -229,7 +229,7 @@ namespace FindFTDIRegKeys
                     devKey = "HKEY_LOCAL_MACHINE\\System\\CurrentControlSet\\Enum\\FTDIBUS\\" + PortVID[i] + "\\0000\\Device Parameters";
                     // GetValue gives null, not the default, when the key itself is missing.
                     PortNames[i] = (string)Registry.GetValue(devKey, "PortName", null) ?? "COM1";
-                    PortLatency[i] = (int?)Registry.GetValue(devKey, "LatencyTimer", null) ?? 16;
+                    PortLatency[i] = (int?)Registry.GetValue(devKey, "LatencyTimer", null) ?? LT_Def;
 
                     byte[] ConfigData = (byte[])Registry.GetValue(devKey, "ConfigData", null) ?? new byte[0];
                     for (j = 0; j < ConfigData.Count(); j++)
