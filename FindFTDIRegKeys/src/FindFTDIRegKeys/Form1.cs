@@ -161,15 +161,15 @@ namespace FindFTDIRegKeys
         public bool IsPortOptimal(string strPort)
         {
             bool btemp = false;
-            bool bfnd;
+            bool bNotFound;
             int i;
 
-            bfnd = true;
-            for (i = 0; i < (PortCount) && bfnd; i++)
+            bNotFound = true;
+            for (i = 0; i < (PortCount) && bNotFound; i++)
             {
                 if (PortNames[i] == strPort)
                 {
-                    bfnd = false;
+                    bNotFound = false;
                 }
             }
             if (i <= PortCount)
@@ -262,7 +262,7 @@ namespace FindFTDIRegKeys
         {
             int i = 0;
             int j;
-            bool bfnd;
+            bool bNotFound;
             string SelPort;
             int LT;
             int Tx;
@@ -279,14 +279,14 @@ namespace FindFTDIRegKeys
             if (GetPortData() > 0)
             {
                 //Find the selected port in the list
-                for (i = 0, bfnd = true; i < PortCount && bfnd == true; i++)
+                for (i = 0, bNotFound = true; i < PortCount && bNotFound == true; i++)
                 {
                     if (PortNames[i] == SelPort)
                     {
-                        bfnd = false;
+                        bNotFound = false;
                     }
                 }
-                if (!bfnd)
+                if (!bNotFound)
                 {
                     // Undo the extra loop increment so i indexes the matched port.
                     i = i - 1;
@@ -361,7 +361,7 @@ namespace FindFTDIRegKeys
         {
             int i = 0;
             int j;
-            bool bfnd;
+            bool bNotFound;
             string SelPort;
             int LT;
             int Tx;
@@ -374,14 +374,14 @@ namespace FindFTDIRegKeys
             if (GetPortData() > 0)
             {
                 //Find the selected port in the list
-                for (i = 0, bfnd = true; i < PortCount && bfnd == true; i++)
+                for (i = 0, bNotFound = true; i < PortCount && bNotFound == true; i++)
                 {
                     if (PortNames[i] == SelPort)
                     {
-                        bfnd = false;
+                        bNotFound = false;
                     }
                 }
-                if (!bfnd)
+                if (!bNotFound)
                 {
                     i = i - 1;
                     byte RxBufSize;
