@@ -54,7 +54,7 @@ namespace FindFTDIRegKeys
         {
             int i;
             int j;            
-            string stuff = "";
+            string strStatus = "";
 
 
 
@@ -86,25 +86,25 @@ namespace FindFTDIRegKeys
                 }
             }
 
-            stuff = "----------------Active COM Ports----------------\r\n";
+            strStatus = "----------------Active COM Ports----------------\r\n";
 
             for (i = 0; i < ActivePorts.Count(); i++)
             {
                 if (ActivePortFTDI[i] == true)
                 {
-                    stuff += ActivePorts[i] + "\t";
+                    strStatus += ActivePorts[i] + "\t";
                     if (IsPortOptimal(ActivePorts[i]))
                     {
-                        stuff += "OPTIMIZED";
+                        strStatus += "OPTIMIZED";
                     }
                     else
                     {
-                        stuff += "Not Optimized";
+                        strStatus += "Not Optimized";
                     }
-                    stuff += "\r\n";
+                    strStatus += "\r\n";
                 }
             }
-            return stuff;
+            return strStatus;
         }
         /// <summary>
         /// Lists registry FTDI ports that GetPortNames does not report, such as unplugged adapters.
@@ -113,7 +113,7 @@ namespace FindFTDIRegKeys
         {
             int i;
             int j;
-            string stuff = "";
+            string strStatus = "";
 
             GetPortData();
 
@@ -133,26 +133,26 @@ namespace FindFTDIRegKeys
                     }
                 }
             }
-            stuff = "--------------Other FTDI COM Ports--------------\r\n";
+            strStatus = "--------------Other FTDI COM Ports--------------\r\n";
 
             for (i = 0; i < PortNames.Count(); i++)
             {
                 if (ActivePortFTDI[i] == false)
                 {
-                    stuff += PortNames[i] + "\t";
+                    strStatus += PortNames[i] + "\t";
 
                     if (IsPortOptimal(PortNames[i]))
                     {
-                        stuff += "OPTIMIZED";
+                        strStatus += "OPTIMIZED";
                     }
                     else
                     {
-                        stuff += "Not Optimized";
+                        strStatus += "Not Optimized";
                     }
-                    stuff += "\r\n";
+                    strStatus += "\r\n";
                 }
             }
-            return stuff;
+            return strStatus;
         }       
         /// <summary>
         /// A port counts as optimized only when its latency is 2 and both buffer bytes are 0, which
