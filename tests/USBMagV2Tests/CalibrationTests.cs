@@ -56,7 +56,7 @@ public class CalibrationTests : IDisposable
     }
 
     [Fact]
-    public void Job6_CalibrateToField_SetSaveInvertReturn()
+    public void CalibrateToField_SetSaveInvertReturn()
     {
         using (var probe = new Probe("--axes 3 --field 10,-5,2.5", Port))
         {
@@ -112,7 +112,7 @@ public class CalibrationTests : IDisposable
     }
 
     [Fact]
-    public void Job7_InitializeProbe_RetrieveGenerateWriteDatabase()
+    public void InitializeProbe_RetrieveGenerateWriteDatabase()
     {
         using (new Probe("--axes 1", Port))
         {
@@ -167,7 +167,7 @@ public class CalibrationTests : IDisposable
     }
 
     [Fact]
-    public void Job8_OrthogonalityCalibration()
+    public void OrthogonalityCalibration_ReportStoreEnableAndDisable()
     {
         using (new Probe("--axes 3 --field 10,-5,2.5", Port))
         {
@@ -206,7 +206,7 @@ public class CalibrationTests : IDisposable
     }
 
     [Fact]
-    public void Job9_OptimizePortsWithProbeOpen()
+    public void OptimizePortsWithProbeOpen_WritesTheKeysAndTheProbeStillStreams()
     {
         const string ftdi = @"System\CurrentControlSet\Enum\FTDIBUS", key = ftdi + @"\dev0001a";
         using (new Probe("--axes 3 --field 10", Port))

@@ -64,7 +64,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job1_OpensOnComPageWithPortListsAndEnglishTexts()
+    public void OpensOnComPageWithPortListsAndEnglishTexts()
     {
         var before = SerialPort.GetPortNames();
         With(form =>
@@ -85,7 +85,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job2_EveryPageFromItsMenuOrButtonAndBack()
+    public void EveryPageFromItsMenuOrButtonAndBack()
     {
         With(form =>
         {
@@ -122,7 +122,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job3_ChineseRelabelsAndSwapsTheLogo_UncheckedGoesBack_DefaultsFileStartsInChinese()
+    public void ChineseRelabelsAndSwapsTheLogo_UncheckedGoesBack_DefaultsFileStartsInChinese()
     {
         var pairs = new[] { ("btnOpen1", "Open_Port"), ("btFileExit", "Exit_Program"), ("btnDataCntrlsCal", "Calibrate_to_Field"),
             ("btnCalStart", "Calibrate_Selected"), ("lblSensorID", "Sensor_ID"), ("btnCLSend", "Send"), ("btnDigCommLine", "Command_Line"),
@@ -178,7 +178,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job4_AboutAndSerialCommandHelpShowTheirTexts()
+    public void AboutAndSerialCommandHelpShowTheirTexts()
     {
         With(form =>
         {
@@ -192,7 +192,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job5_ChartAndGaugeSettingsTakeEffect()
+    public void ChartAndGaugeSettingsTakeEffect()
     {
         using (var probe = new Probe("", "/dev/ttyUSB10"))
             With(form =>
@@ -254,7 +254,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job6_GaugesAndMetersDrawAtTheirResizeSizes()
+    public void GaugesAndMetersDrawAtTheirResizeSizes()
     {
         // Width at most twice the height, height at most 65 % of the width.
         Func<Size, Size> gauge = s => s.Width > 2 * s.Height ? new Size(2 * s.Height, s.Height)
@@ -287,7 +287,7 @@ public class GuiTests
     }
 
     [Fact]
-    public void Job7_OptimizePortsRewritesTheSelectedPortsKeys()
+    public void OptimizePortsRewritesTheSelectedPortsKeys()
     {
         const string ftdi = @"System\CurrentControlSet\Enum\FTDIBUS";
         var ids = new[] { "dev0001a", "dev0002a" };
@@ -324,7 +324,7 @@ public class GuiTests
 
     // Each exit path runs in a child process, since it ends the process.
     [Fact]
-    public void Job8_ExitEndsTheProgram()
+    public void ExitEndsTheProgram()
     {
         var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "USBMagV2Tests.exe");
         var runs = new[] { "btn_MenuFile_Click btFileExit_Click", "btCOMAbort_Click", "btnViewDataControls_Click btnDataCntrolsExit_Click", "Close" }
