@@ -10,8 +10,8 @@ using Microsoft.Win32;
 using USBMagV2;
 using Xunit;
 
-// Issue 5, jobs 6-9 (calibrate to field, initialize probe, orthogonality calibration, Optimize Ports with a
-// probe open) and the rules they rest on, against the stand-in probe on /dev/ttyUSB50.
+// Calibrate to field, initialize probe, orthogonality calibration, Optimize Ports with a probe open,
+// and the rules they rest on, against the stand-in probe on /dev/ttyUSB50.
 public class CalibrationTests : IDisposable
 {
     const string Port = "/dev/ttyUSB50";
@@ -20,7 +20,7 @@ public class CalibrationTests : IDisposable
     public void Dispose() => Directory.Delete(dir, true);
 
     // Form1 as Main builds it, started in `dir` (where a defaults file, if given, is read). Error boxes are
-    // answered OK while it lives, so that a broken job fails its test instead of hanging it.
+    // answered OK while it lives, so that a broken handler fails its test instead of hanging it.
     Form1 NewForm(string defaults = null)
     {
         var cwd = Environment.CurrentDirectory;

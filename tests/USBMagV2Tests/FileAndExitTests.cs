@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using USBMagV2;
 using Xunit;
 
-// Issue 4, jobs 7-11: export and data logger, sampling frequency, command line, exit with the
+// Export and data logger, sampling frequency, command line, exit with the
 // probe write-back, tray; and the export/log block layout for one probe and for two.
 public class FileAndExitTests : IDisposable
 {

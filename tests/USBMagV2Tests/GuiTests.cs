@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using USBMagV2;
 using Xunit;
 
-// Issue 3: the jobs that need no probe (the stand-in probe only where a job needs an open port),
+// The features that need no probe (the stand-in probe only where a test needs an open port),
 // and the rules they rest on. Buttons are pressed with PerformClick, which does nothing unless the button
 // is visible on the page shown, so a flow of presses also checks where each button sits.
 public class GuiTests
@@ -109,7 +109,7 @@ public class GuiTests
                 Click(form, button);
                 Assert.True(tab == Tab(form), button + " -> " + Tab(form));
             }
-            // The File page's Initialize Probe button shows only for a super user (Job3).
+            // The File page's Initialize Probe button shows only for a super user.
             form.Fire("btnMainFileInitProbe_Click");
             Assert.Equal(23, Tab(form));
             foreach (var (button, tab) in new[] { ("btnSenCalCoefOrtho", 24), ("btnOCReturn", 23), ("btnInitProbeReturn", 1) })

@@ -9,7 +9,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using USBMagV2;
 using Xunit;
 
-// Issue 4, jobs 1-6: open/close, Continue, live data, meter statistics, pause/trigger/binary,
+// Open/close, Continue, live data, meter statistics, pause/trigger/binary,
 // autoscale/clear; and the stream parsing rules they rest on.
 public class LiveDataTests
 {

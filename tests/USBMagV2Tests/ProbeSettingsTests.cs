@@ -7,7 +7,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using USBMagV2;
 using Xunit;
 
-// Issue 5, jobs 1-5: the digitizer and sensor pages, the calibration coefficients, the offsets and
+// The digitizer and sensor pages, the calibration coefficients, the offsets and
 // the manual sensitivity, each run through Form1 as Main builds it against the stand-in probe.
 public class ProbeSettingsTests
 {

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using USBMagV2;
 
-// A child process for the jobs that end the program: each argument sets a control's text
+// A child process for the tests that end the program: each argument sets a control's text
 // ("cboPort1=/dev/ttyUSB7"), closes the window ("Close") or runs a handler ("btFileExit_Click").
 // The exit code is the program's own, or 2 when it is still running after the last step.
 static class Runner
