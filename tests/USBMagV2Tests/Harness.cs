@@ -107,8 +107,7 @@ static class Harness
 
     public static Process Run(string file, string args)
     {
-        var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = Root };
-        return Process.Start(psi);
+        return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = Root });
     }
 }
 
