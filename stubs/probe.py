@@ -405,15 +405,13 @@ class Probe:
         if self.mode in ("rd", "rv") and not self.paused:
             t = self.now()
             if self.mode == "rv":
-                rec = "RV %.3f,%s\r\n" % (t, ",".join("%.7f" % v for v in volts))
-                self.send(rec.encode("ascii"), stream=True)
+                self.send(("RV %.3f,%s\r\n" % (t, ",".join("%.7f" % v for v in volts))).encode("ascii"), stream=True)
             else:
                 f = [x - r for x, r in zip(f, self.rel)]
                 if self.binary:
                     self.send(binary_frame(t, f), stream=True)
                 else:
-                    rec = "RD %.3f,%s\r\n" % (t, ",".join("%.5f" % x for x in f))
-                    self.send(rec.encode("ascii"), stream=True)
+                    self.send(("RD %.3f,%s\r\n" % (t, ",".join("%.5f" % x for x in f))).encode("ascii"), stream=True)
         p = self.period()
         self.next_due += p
         if self.next_due < now - p:
