@@ -165,7 +165,6 @@ class Inotify:
     IN_CLOSE_WRITE, IN_CLOSE_NOWRITE, IN_OPEN = 0x8, 0x10, 0x20
 
     def __init__(self):
-        self.fd = -1
         self.watch = {}
         try:
             self.libc = ctypes.CDLL(None, use_errno=True)
