@@ -5,8 +5,8 @@ pseudo-terminal, so that USBMagV2 can run on a machine with no probe attached.
 For each probe it opens a pseudo-terminal, keeps the slave side open (so the pty stays alive while
 the program closes and reopens the port) and links the slave as /dev/ttyUSB<n>, a name that Mono's
 SerialPort.GetPortNames() lists. The links are removed on exit (SIGTERM, SIGINT). Nothing is
-written to disk besides the links. The protocol is described in shared/notes/protocol.md; the
-program's parsers (USBMagV2/src/USBMagV2/Form1.SerialParse.cs and others) decide the exact formats.
+written to disk besides the links. The program's parsers (USBMagV2/src/USBMagV2/Form1.SerialParse.cs
+and others) decide the exact formats.
 
 Start (as root, for /dev), then run the program with the modem-line shim (stubs/pty_modem.c):
     python3 stubs/probe.py &                                  # one 3-axis probe on /dev/ttyUSB0
