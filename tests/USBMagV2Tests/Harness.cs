@@ -125,7 +125,7 @@ sealed class Probe : IDisposable
         Assert.True(Harness.PumpUntil(() => Array.TrueForAll(ports, File.Exists)), process.HasExited ? process.StandardError.ReadToEnd() : "no links");
     }
 
-    public void Signal(string sig) { using (var k = Process.Start("kill", "-" + sig + " " + process.Id)) k.WaitForExit(); }
+    public void Signal(string sig) { using (var kill = Process.Start("kill", "-" + sig + " " + process.Id)) kill.WaitForExit(); }
 
     public void Dispose()
     {
