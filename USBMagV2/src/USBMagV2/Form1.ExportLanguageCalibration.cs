@@ -413,7 +413,7 @@ namespace USBMagV2
 
 
             // Set text to language selected
-            if (iSmoothData) { DataCntrlMeter.txtBotLeft = "PP On"; }
+            if (bSmoothData) { DataCntrlMeter.txtBotLeft = "PP On"; }
             else { DataCntrlMeter.txtBotLeft = "PP Off"; }
 
             btnFileExport.Text = GetResourceString("Export_Chart_Data");

@@ -202,9 +202,9 @@ namespace USBMagV2
         {
             // The smoothing flag and the label on all three meters change together, so the
             // displays never disagree.
-            if (iSmoothData)
+            if (bSmoothData)
             {
-                iSmoothData = false;
+                bSmoothData = false;
                 btnChartSmoothData.BackColor = Color.DarkTurquoise;
                 DataCntrlMeter.txtBotLeft = "PP Off";
                 AnG1DigMeter.txtBotLeft = "PP Off";
@@ -212,7 +212,7 @@ namespace USBMagV2
             }
             else
             {
-                iSmoothData = true;
+                bSmoothData = true;
                 btnChartSmoothData.BackColor = Color.LightGreen;
                 DataCntrlMeter.txtBotLeft = "PP On";
                 AnG1DigMeter.txtBotLeft = "PP On";

@@ -355,7 +355,7 @@ namespace USBMagV2
                                         // already smoothed, value, and only once more than 3
                                         // points exist. With a stored 10 and new readings 20, 20,
                                         // the list gets 15 and then 17.5.
-                                        if (iSmoothData && (Probe1FieldX.Count > 3))                  // Smoothing Filter
+                                        if (bSmoothData && (Probe1FieldX.Count > 3))                  // Smoothing Filter
                                             val = 0.5f * ((float)Probe1FieldX[Probe1FieldX.Count - 1] + valsf[1]);
                                         else
                                             val = valsf[1];
@@ -375,7 +375,7 @@ namespace USBMagV2
                                         if (valsf.Length > 3)
                                         {
 
-                                            if (iSmoothData && (Probe1FieldY.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe1FieldY.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe1FieldY[Probe1FieldY.Count - 1] + valsf[2]);
                                             else
                                                 val = valsf[2];
@@ -383,7 +383,7 @@ namespace USBMagV2
                                             if (bRollingBuffer || (Probe1FieldY.Count < int.Parse(txtChartDataPts.Text))) 
                                             { Probe1FieldY.Add(val); }
 
-                                            if (iSmoothData && (Probe1FieldZ.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe1FieldZ.Count > 3))                  // Smoothing Filter
                                             val = 0.5f * ((float)Probe1FieldZ[Probe1FieldZ.Count - 1] + valsf[3]);
                                         else
                                             val = valsf[3];
@@ -457,7 +457,7 @@ namespace USBMagV2
                                 {
                                     lock (B1lock)
                                     {
-                                        if (iSmoothData && (Probe1FieldX.Count > 3))                  // Smoothing Filter
+                                        if (bSmoothData && (Probe1FieldX.Count > 3))                  // Smoothing Filter
                                             val = 0.5f * ((float)Probe1FieldX[Probe1FieldX.Count - 1] + valsf[1]);
                                         else
                                             val = valsf[1];
@@ -465,14 +465,14 @@ namespace USBMagV2
                                         if (bRollingBuffer || (Probe1FieldX.Count < int.Parse(txtChartDataPts.Text))) { Probe1FieldX.Add(val); Probe1Times.Add(valsf[0]); }
 
 
-                                        if (iSmoothData && (Probe1FieldY.Count > 3))                  // Smoothing Filter
+                                        if (bSmoothData && (Probe1FieldY.Count > 3))                  // Smoothing Filter
                                             val = 0.5f * ((float)Probe1FieldY[Probe1FieldY.Count - 1] + valsf[2]);
                                         else
                                             val = valsf[2];
 
                                         if (bRollingBuffer || (Probe1FieldY.Count < int.Parse(txtChartDataPts.Text))) { Probe1FieldY.Add(val); }
 
-                                        if (iSmoothData && (Probe1FieldZ.Count > 3))                  // Smoothing Filter
+                                        if (bSmoothData && (Probe1FieldZ.Count > 3))                  // Smoothing Filter
                                             val = 0.5f * ((float)Probe1FieldZ[Probe1FieldZ.Count - 1] + valsf[3]);
                                         else
                                             val = valsf[3];
@@ -540,7 +540,7 @@ namespace USBMagV2
                                     {
                                         lock (B1lock)
                                         {
-                                            if (iSmoothData && (Probe1FieldX.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe1FieldX.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe1FieldX[Probe1FieldX.Count - 1] + valsf[1]);
                                             else
                                                 val = valsf[1];
@@ -627,7 +627,7 @@ namespace USBMagV2
                                         else
                                         {
 
-                                            if (iSmoothData && (Probe2FieldX.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe2FieldX.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe2FieldX[Probe2FieldX.Count - 1] + valsf[1]);
                                             else
                                                 val = valsf[1];
@@ -637,14 +637,14 @@ namespace USBMagV2
                                             if (valsf.Length > 3)
                                             {
 
-                                                if (iSmoothData && (Probe2FieldY.Count > 3))                  // Smoothing Filter
+                                                if (bSmoothData && (Probe2FieldY.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe2FieldY[Probe2FieldY.Count - 1] + valsf[2]);
                                             else
                                                 val = valsf[2];
 
                                                 if (bRollingBuffer || (Probe2FieldY.Count < int.Parse(txtChartDataPts.Text))) { Probe2FieldY.Add(val); }
 
-                                                if (iSmoothData && (Probe2FieldZ.Count > 3))                  // Smoothing Filter
+                                                if (bSmoothData && (Probe2FieldZ.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe2FieldZ[Probe2FieldZ.Count - 1] + valsf[3]);
                                             else
                                                 val = valsf[3];
@@ -702,7 +702,7 @@ namespace USBMagV2
                                     {
                                         lock (B2lock)
                                         {
-                                            if (iSmoothData && (Probe2FieldX.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe2FieldX.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe2FieldX[Probe2FieldX.Count - 1] + valsf[1]);
                                             else
                                                 val = valsf[1];
@@ -710,14 +710,14 @@ namespace USBMagV2
                                             if (bRollingBuffer || (Probe2FieldX.Count < int.Parse(txtChartDataPts.Text))) { Probe2FieldX.Add(val); Probe2Times.Add(valsf[0]); }
 
 
-                                            if (iSmoothData && (Probe2FieldY.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe2FieldY.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe2FieldY[Probe2FieldY.Count - 1] + valsf[2]);
                                             else
                                                 val = valsf[2];
 
                                             if (bRollingBuffer || (Probe2FieldY.Count < int.Parse(txtChartDataPts.Text))) { Probe2FieldY.Add(val); }
 
-                                            if (iSmoothData && (Probe2FieldZ.Count > 3))                  // Smoothing Filter
+                                            if (bSmoothData && (Probe2FieldZ.Count > 3))                  // Smoothing Filter
                                                 val = 0.5f * ((float)Probe2FieldZ[Probe2FieldZ.Count - 1] + valsf[3]);
                                             else
                                                 val = valsf[3];
@@ -777,7 +777,7 @@ namespace USBMagV2
                                         {
                                             lock (B2lock)
                                             {
-                                                if (iSmoothData && (Probe2FieldX.Count > 3))                  // Smoothing Filter
+                                                if (bSmoothData && (Probe2FieldX.Count > 3))                  // Smoothing Filter
                                                     val = 0.5f * ((float)Probe2FieldX[Probe2FieldX.Count - 1] + valsf[1]);
                                                 
                                                 else

@@ -80,7 +80,7 @@ namespace USBMagV2
 
             DataCntrlMeter.BckColor = Color.White;
             DataCntrlMeter.initPBW = 124;
-            if (!iSmoothData) DataCntrlMeter.txtBotLeft = "PP Off";
+            if (!bSmoothData) DataCntrlMeter.txtBotLeft = "PP Off";
             else DataCntrlMeter.txtBotLeft = "PP On";
             if (bLPF) DataCntrlMeter.txtBotRight = "LPF On";
             else DataCntrlMeter.txtBotRight = "LPF Off";
@@ -88,7 +88,7 @@ namespace USBMagV2
 
             AnG1DigMeter.BckColor = Color.White;
             AnG1DigMeter.initPBW = 410;
-            if (!iSmoothData) AnG1DigMeter.txtBotLeft = "PP Off";
+            if (!bSmoothData) AnG1DigMeter.txtBotLeft = "PP Off";
             else AnG1DigMeter.txtBotLeft = "PP On";
             if (bLPF) AnG1DigMeter.txtBotRight = "LPF On";
             else AnG1DigMeter.txtBotRight = "LPF Off";
@@ -101,7 +101,7 @@ namespace USBMagV2
 
             DigMeter1.BckColor = Color.White;
             DigMeter1.initPBW = 656;
-            if (!iSmoothData) DigMeter1.txtBotLeft = "PP Off";
+            if (!bSmoothData) DigMeter1.txtBotLeft = "PP Off";
             else DigMeter1.txtBotLeft = "PP On";
             if (bLPF) DigMeter1.txtBotRight = "LPF On";
             else DigMeter1.txtBotRight = "LPF Off";

@@ -86,7 +86,7 @@ namespace USBMagV2
         /// <summary>
         /// Indicates if data should be smoothed.
         /// </summary>
-        private Boolean iSmoothData = false;
+        private Boolean bSmoothData = false;
 
         /// <summary>
         /// Indicates if chart legends are displayed.
