@@ -317,7 +317,7 @@ namespace USBMagV2
                     // Tab 11 stops the digital-meter statistics and copies the X label format to
                     // chChartOnly.
                     if(tabTopLevel.SelectedIndex == 11) {
-                        iDM1Stats = false;
+                        bDM1Stats = false;
                         btnDM1Stats.BackColor = Color.DarkTurquoise;
                         chChartOnly.ChartAreas[0].AxisX.LabelStyle.Format = DataCntrlsChart.ChartAreas[0].AxisX.LabelStyle.Format;
                         chChartOnly.Update();
@@ -564,7 +564,7 @@ namespace USBMagV2
                 }
                 if (tabTopLevel.SelectedIndex == 15)
                 {
-                    iDM1Stats = false;
+                    bDM1Stats = false;
                     btnDM1Stats.BackColor = Color.DarkTurquoise;
                     switch (cbAG1Range.SelectedIndex)
                     {
@@ -677,7 +677,7 @@ namespace USBMagV2
                 }
                 if (tabTopLevel.SelectedIndex == 2)
                 {
-                    iDM1Stats = false;
+                    bDM1Stats = false;
                     btnDM1Stats.BackColor = Color.DarkTurquoise;
                     // Component 4 shows X, Y and Z on three lines. This requires the Z list to be
                     // non-empty, and X and Y are read at their own last index.
@@ -786,9 +786,9 @@ namespace USBMagV2
                     else { DigMeter1.txtBotRight = "LPF Off"; }
                     DigMeter1.Draw();
                     pbDigitalMeter1.Image = DigMeter1.bmp;
-                    // Statistics build up only while iDM1Stats is set. Visiting tabs 2, 11 or 15
+                    // Statistics build up only while bDM1Stats is set. Visiting tabs 2, 11 or 15
                     // clears the flag, which stops accumulation.
-                    if (iDM1Stats)
+                    if (bDM1Stats)
                     {
                         try
                         {

@@ -251,15 +251,15 @@ namespace USBMagV2
 
         private void btnDM1Stats_Click(object sender, EventArgs e)
         {
-            if (iDM1Stats)
+            if (bDM1Stats)
             {
-                iDM1Stats = false;
+                bDM1Stats = false;
                 btnDM1Stats.BackColor = Color.DarkTurquoise;
             }
             else
             {
                 btnDM1Stats.BackColor = Color.LightGreen;
-                iDM1Stats = true;
+                bDM1Stats = true;
                 DMCount = (float)0.0;
                 DM1Avg = (float)0.0;
                 // Max starts very low and Min very high, so the first sample replaces both.

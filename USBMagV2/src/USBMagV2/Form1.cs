@@ -146,7 +146,7 @@ namespace USBMagV2
         /// <summary>
         /// Indicates if DMeter stats should be taken.
         /// </summary>
-        private bool iDM1Stats;
+        private bool bDM1Stats;
 
         /// <summary>
         /// Analog guage counter.
