@@ -17,7 +17,7 @@ namespace USBMagV2
         {
             var SP = SerialPort1;
             var instr = "";
-            int i, j;
+            int i;
             bool bHallSensor = false;
             pbrInitProg.Visible = true;
             // Each single-axis read adds 12 steps to the preset 3, so 15 is reached. A three-axis
@@ -446,7 +446,7 @@ namespace USBMagV2
             // An index outside 0–4 keeps this default set, in which only A1 is 1.
             float[] linCoeffs = new float[] { 0, 1, 0, 0, 0, 0 };
             int i;
-            bool sjProbe = false;
+            bool bXLinWritten = false;
 
             switch (cboInitProbeType.SelectedIndex)
             {
@@ -473,9 +473,9 @@ namespace USBMagV2
                     txtInitA3X.Text = linCoeffs[3].ToString();
                     txtInitA4X.Text = linCoeffs[4].ToString();
                     txtInitA5X.Text = linCoeffs[5].ToString();
-                    // sjProbe is true only when X coefficients were written in this call. It gates
-                    // copying them to Y and Z.
-                    sjProbe = true;
+                    // True only when X coefficients were written in this call. It gates copying
+                    // them to Y and Z.
+                    bXLinWritten = true;
                 }
             }
             else
@@ -486,7 +486,7 @@ namespace USBMagV2
                 txtInitA3X.Text = linCoeffs[3].ToString();
                 txtInitA4X.Text = linCoeffs[4].ToString();
                 txtInitA5X.Text = linCoeffs[5].ToString();
-                sjProbe = true;
+                bXLinWritten = true;
             }
             // The X cal and lin flags are set even when the user declined to overwrite the
             // coefficients.
@@ -494,7 +494,7 @@ namespace USBMagV2
             cbLinValidX.Checked = true;
 
             // Y and Z receive copies of the X text, so all three axes carry identical linearity.
-            if ((txtInitFirmware.Text.Contains("MDTUSBMAG3D") == true) & (sjProbe == true))
+            if ((txtInitFirmware.Text.Contains("MDTUSBMAG3D") == true) & (bXLinWritten == true))
             {
                 txtInitA0Y.Text = txtInitA0X.Text;
                 txtInitA1Y.Text = txtInitA1X.Text;
