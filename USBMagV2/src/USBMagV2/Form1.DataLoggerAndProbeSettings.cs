@@ -415,7 +415,7 @@ namespace USBMagV2
                 // More than 10 stored samples are needed before a rate is calculated.
                 if (Probe1Times.Count > 10)
                 {
-                    (iSampleCount) = Probe1Times.Count;
+                    iSampleCount = Probe1Times.Count;
                     if (int.TryParse(txtChartDataPts.Text, out iChartPts) && iSampleCount > iChartPts)
                     {
                         // Each step uses the previous sample, so the start index is at least 1.
@@ -460,7 +460,7 @@ namespace USBMagV2
                 {
                     if (Probe2Times.Count > 10)
                     {
-                        (iSampleCount) = Probe2Times.Count;
+                        iSampleCount = Probe2Times.Count;
                         if (int.TryParse(txtChartDataPts.Text, out iChartPts) && iSampleCount > iChartPts)
                         {
                             iStartOfArray = iSampleCount - iChartPts;
