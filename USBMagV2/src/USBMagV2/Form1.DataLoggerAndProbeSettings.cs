@@ -15,7 +15,7 @@ namespace USBMagV2
         {
             // Copies the shared probe lists into local lists and writes them as one CSV block. The
             // shared lists are only read here. The layout depends on which probes have data: two,
-            // one or none; with none, only nothing is written.
+            // one or none; with none, nothing is written.
             if (bDataLog)
             {
                 int iSample = 0;

@@ -211,7 +211,7 @@ namespace USBMagV2
 
             ConTrigger();
         }
-        #region btContinueMenu_Click
+        #region btContinueCOM_Click
         private void btContinueCOM_Click(object sender, System.EventArgs e)
         {
             btContinueCOM.Text = GetResourceString("Initializing");

@@ -394,7 +394,7 @@ namespace USBMagV2 {
         }
 
         /// <summary>
-        /// Fills all twenty reading pairs' boxes with a fixed sample set, so the calculation can
+        /// Fills the boxes of all twenty readings (ten pairs) with a fixed sample set, so the calculation can
         /// run without a device.
         /// </summary>
         private void btnGenData_Click(object sender, EventArgs e) {
